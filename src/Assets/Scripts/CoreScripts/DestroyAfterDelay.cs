@@ -1,0 +1,16 @@
+#region
+
+using GarriTec;
+using UnityEngine;
+
+#endregion
+
+public class DestroyAfterDelay : MonoBehaviour
+{
+    public float delay;
+
+    private void Start()
+    {
+        Destroy(gameObject, delay);
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class MoveOnIPhoneX : MonoBehaviour
+{
+    public Vector2 moveBy;
+
+    void Start()
+    {
+        float height = Camera.main.aspect;
+        if (height >= 2.15f)
+            this.transform.localPosition += new Vector3(moveBy.x, moveBy.y, 0);
+    }
+}

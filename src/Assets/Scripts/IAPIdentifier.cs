@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IAPIdentifier : ScriptableObject
+{
+	public string IAPKey;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class EndGameButton : MultiTouchButton {
+	
+	public override void OnTouchDown(){
+		TrackGameManager.Instance.EndGameButtonPressed ();
+	}
+	
+}
