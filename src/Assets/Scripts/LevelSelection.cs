@@ -294,7 +294,7 @@ public class LevelSelection : MonoBehaviour
         else
             buttonsPerRow = 5;
 
-        this.GetComponent<GridLayoutGroup>().constraintCount = (GetChildren(this.transform).Length - 1) / buttonsPerRow + 1;
+        this.GetComponent<GridLayoutGroup>().constraintCount = (this.transform.GetChildren().Length - 1) / buttonsPerRow + 1;
         CONTENT_HEIGHT = 500 * this.GetComponent<GridLayoutGroup>().constraintCount + 150;
 
         // scrolls content size

@@ -1,6 +1,5 @@
 #region
 
-using GarriTec;
 using UnityEngine;
 
 #endregion

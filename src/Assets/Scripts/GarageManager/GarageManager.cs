@@ -2,7 +2,6 @@
 
 using System.Collections;
 using System.Collections.Generic;
-using GarriTec;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
