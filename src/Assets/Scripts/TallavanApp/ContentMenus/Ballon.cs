@@ -9,11 +9,6 @@ public class Ballon : MonoBehaviour
         UIFade fade = this.GetComponent<UIFade>();
         if (fade != null)
             fade.FadeIn();
-
-        // School edition keeps some balloons hidden.
-        BallonManager manager = this.GetComponent<BallonManager>();
-        if (manager != null)
-            manager.RefreshBallons();
     }
 
     public void Hide()
