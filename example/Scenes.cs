@@ -30,7 +30,9 @@ public static class Scenes
     {
         Host.CreateMainCamera();
         Object.DontDestroyOnLoad(Add<GoogleAnalyticsV3>("GAv3").gameObject);
-        Add<FullVersionIAP>("FullVersionIAP");
+        var iap = Add<FullVersionIAP>("FullVersionIAP");
+        iap.canvasPleaseWait = Obj("CanvasPleaseWait", iap.transform, false);
+        iap.popupRestorePurchaseFailed = Obj("PopupRestorePurchaseFailed", iap.transform, false);
         var loading = Add<LoadingScreenTallavanVideoController>("LoadingScreen");
         Obj("Content", loading.transform);
     }

@@ -41,12 +41,13 @@ namespace UnityEngine
             }
         }
 
-        internal static IEnumerable<Component> InChildren(GameObject g, Type type, bool includeInactive)
+        // The object it is called on is always searched, as in Unity ("always searched regardless"); below it, inactive children are skipped unless includeInactive.
+        internal static IEnumerable<Component> InChildren(GameObject g, Type type, bool includeInactive, bool self = true)
         {
-            if (!includeInactive && !g.activeInHierarchy) yield break;
+            if (!self && !includeInactive && !g.activeSelf) yield break;
             foreach (var c in g.comps.ToArray()) if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             foreach (var k in g.transform.kids.ToArray())
-                foreach (var c in InChildren(k.go, type, includeInactive)) yield return c;
+                foreach (var c in InChildren(k.go, type, includeInactive, false)) yield return c;
         }
 
         // ---- messages

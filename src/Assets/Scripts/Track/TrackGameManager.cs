@@ -830,10 +830,10 @@ public class TrackGameManager : MonoBehaviour {
 			else if (currentReceivedStars == 2 && !starsStates[_currentLevel._levelID - 1][0])
 			{
 				newReceivedStars = 1;
-				AccountManager.Instance.CurrentKid.state.competitionCompletionStars[_currentLevel._levelID - 1][0] = true;
+				AccountManager.Instance.CurrentKid.state.levelsCompletionStars[_currentLevel._levelID - 1][0] = true;
 				for (int i = 1; i <= 3; i++)
 				{
-					AccountManager.Instance.CurrentKid.state.competitionCompletionStars[_currentLevel._levelID - 1][i] = true;
+					AccountManager.Instance.CurrentKid.state.levelsCompletionStars[_currentLevel._levelID - 1][i] = true;
 				}
 			}
 		}
