@@ -50,7 +50,7 @@ public abstract class BaseCarController : MonoBehaviour {
 		}
 	}
 	
-	void Update(){
+	protected virtual void Update(){
 		if(currentBoostFactor > 1){
 			if(remainingBoostTime > 0){
 				remainingBoostTime -= Time.deltaTime;

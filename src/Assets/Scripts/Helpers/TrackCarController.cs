@@ -201,8 +201,9 @@ public class TrackCarController : BaseCarController
 		Crash ();
 	}
 
-	void Update ()
+	protected override void Update ()
 	{
+		base.Update ();
 		if (gameManager._currentLevel.isBonusRace) {
 			SpeedGaugeLerp ();
 		}
