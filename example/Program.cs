@@ -1,6 +1,8 @@
 // The start: Unity's part only. Starts the server stand-in, loads the first scene and runs frames for the given seconds.
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.Threading;
 using LearnApps;
 using UnityHost;
 
@@ -13,7 +15,15 @@ public static class Program
         Host.Reset();
         Scenes.RegisterAll();
         Host.LoadFirstScene();
-        Host.Run(seconds);
+        // Frames at 60 per second, kept to the clock.
+        Stopwatch clock = Stopwatch.StartNew();
+        for (int frame = 1; frame <= seconds * 60; frame++)
+        {
+            Host.Step();
+            double wait = frame / 60.0 - clock.Elapsed.TotalSeconds;
+            if (wait > 0)
+                Thread.Sleep(TimeSpan.FromSeconds(wait));
+        }
         LearnAppsServer.Stop();
     }
 }
