@@ -16,22 +16,13 @@ public class JSONObject
     private double _number;
     public bool b;
 
-    public float n => (float)_number;
-    public float f => (float)_number;
-    public long i => (long)_number;
-    public bool IsNull => type == Type.NULL;
-    public int Count => list == null ? -1 : list.Count;
-
     public JSONObject() { }
 
     public JSONObject(Type t)
     {
         type = t;
-        if (t == Type.OBJECT || t == Type.ARRAY)
-        {
-            list = new List<JSONObject>();
-            if (t == Type.OBJECT) keys = new List<string>();
-        }
+        list = new List<JSONObject>();
+        if (t == Type.OBJECT) keys = new List<string>();
     }
 
     public JSONObject(string text)
@@ -55,7 +46,7 @@ public class JSONObject
         switch (e.ValueKind)
         {
             case JsonValueKind.String: type = Type.STRING; str = e.GetString(); break;
-            case JsonValueKind.Number: type = Type.NUMBER; _number = e.GetDouble(); break;
+            case JsonValueKind.Number: type = Type.NUMBER; break;
             case JsonValueKind.True: case JsonValueKind.False: type = Type.BOOL; b = e.GetBoolean(); break;
             case JsonValueKind.Array:
                 type = Type.ARRAY; list = new List<JSONObject>();
@@ -79,37 +70,23 @@ public class JSONObject
         }
     }
 
-    public JSONObject this[int index] => list[index];
-
     public bool HasField(string key) => keys != null && keys.Contains(key);
 
-    public JSONObject GetField(string key) => this[key];
-
-    public void Add(JSONObject value)
-    {
-        if (type != Type.ARRAY) { type = Type.ARRAY; list = new List<JSONObject>(); keys = null; }
-        list.Add(value ?? new JSONObject());
-    }
+    public void Add(JSONObject value) => list.Add(value);
 
     public void AddField(string name, JSONObject value)
     {
-        if (type != Type.OBJECT) { type = Type.OBJECT; list = new List<JSONObject>(); keys = new List<string>(); }
         keys.Add(name);
-        list.Add(value ?? new JSONObject());
+        list.Add(value);
     }
 
     public void AddField(string name, string value) => AddField(name, value == null ? new JSONObject() : new JSONObject { type = Type.STRING, str = value });
     public void AddField(string name, int value) => AddField(name, new JSONObject { type = Type.NUMBER, _number = value });
-    public void AddField(string name, long value) => AddField(name, new JSONObject { type = Type.NUMBER, _number = value });
-    public void AddField(string name, float value) => AddField(name, new JSONObject { type = Type.NUMBER, _number = value });
-    public void AddField(string name, bool value) => AddField(name, new JSONObject { type = Type.BOOL, b = value });
 
-    public override string ToString() => Print(false);
-
-    public string Print(bool pretty = false)
+    public override string ToString()
     {
         var stream = new MemoryStream();
-        using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = pretty, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+        using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
             Write(writer);
         return Encoding.UTF8.GetString(stream.ToArray());
     }
@@ -119,11 +96,7 @@ public class JSONObject
         switch (type)
         {
             case Type.STRING: w.WriteStringValue(str); break;
-            case Type.NUMBER:
-                if (_number == System.Math.Floor(_number) && System.Math.Abs(_number) < 1e15) w.WriteNumberValue((long)_number);
-                else w.WriteNumberValue(_number);
-                break;
-            case Type.BOOL: w.WriteBooleanValue(b); break;
+            case Type.NUMBER: w.WriteNumberValue((long)_number); break;
             case Type.ARRAY:
                 w.WriteStartArray();
                 foreach (JSONObject item in list) item.Write(w);

@@ -4,24 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { NonConsumable }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
-    public enum PurchaseFailureReason
-    {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid,
-        UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown
-    }
+    public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, SignatureInvalid, Unknown }
 
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum InitializationFailureReason { }
 
     public interface IStoreListener
     {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-        void OnInitializeFailed(InitializationFailureReason error);
-        PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
-        void OnPurchaseFailed(Product i, PurchaseFailureReason p);
     }
 
     public interface IStoreController
@@ -29,16 +22,14 @@ namespace UnityEngine.Purchasing
         ProductCollection products { get; }
     }
 
-    public interface IStoreExtension { }
-
-    public interface IAppleExtensions : IStoreExtension
+    public interface IAppleExtensions
     {
         void RestoreTransactions(Action<bool> callback);
     }
 
     public interface IExtensionProvider
     {
-        T GetExtension<T>() where T : IStoreExtension;
+        T GetExtension<T>();
     }
 
     // Store-side data: only a test's own call sets a receipt or a price.
@@ -63,13 +54,11 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; }
         public string storeSpecificId { get; }
-        public ProductType type { get; }
 
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, string storeSpecificId)
         {
             this.id = id;
             this.storeSpecificId = storeSpecificId;
-            this.type = type;
         }
     }
 
@@ -82,7 +71,6 @@ namespace UnityEngine.Purchasing
     {
         public ProductDefinition definition { get; }
         public ProductMetadata metadata { get; } = new ProductMetadata();
-        public bool availableToPurchase => true;
         public bool hasReceipt => FakeStore.HasReceipt(definition.id);
         public string receipt => hasReceipt ? "{\"Store\":\"FakeStore\",\"TransactionID\":\"" + definition.id + "\",\"Payload\":\"\"}" : null;
 
@@ -103,13 +91,9 @@ namespace UnityEngine.Purchasing
     public class PurchaseEventArgs
     {
         public Product purchasedProduct { get; }
-
-        public PurchaseEventArgs(Product purchasedProduct) { this.purchasedProduct = purchasedProduct; }
     }
 
-    public interface IPurchasingModule { }
-
-    public class StandardPurchasingModule : IPurchasingModule
+    public class StandardPurchasingModule
     {
         private static readonly StandardPurchasingModule Module = new StandardPurchasingModule();
 
@@ -120,11 +104,11 @@ namespace UnityEngine.Purchasing
     {
         internal readonly List<ProductDefinition> Products = new List<ProductDefinition>();
 
-        public static ConfigurationBuilder Instance(IPurchasingModule module) => new ConfigurationBuilder();
+        public static ConfigurationBuilder Instance(StandardPurchasingModule module) => new ConfigurationBuilder();
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            Products.Add(new ProductDefinition(id, id, type));
+            Products.Add(new ProductDefinition(id, id));
             return this;
         }
     }
@@ -133,11 +117,6 @@ namespace UnityEngine.Purchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            if (builder.Products.Count == 0)
-            {
-                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
-                return;
-            }
             var store = new Store(builder.Products.ConvertAll(d => new Product(d)));
             listener.OnInitialized(store, store);
         }
@@ -148,7 +127,7 @@ namespace UnityEngine.Purchasing
 
             public Store(List<Product> list) { products = new ProductCollection(list); }
 
-            public T GetExtension<T>() where T : IStoreExtension => this is T extension ? extension : default;
+            public T GetExtension<T>() => this is T extension ? extension : default;
 
             // The restore itself succeeds; any receipt the store holds is then visible on the products.
             public void RestoreTransactions(Action<bool> callback) { callback?.Invoke(true); }

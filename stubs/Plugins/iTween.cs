@@ -50,7 +50,6 @@ public class iTween : MonoBehaviour
         {
             object value = entry.Value;
             if (value is int i) value = (float)i;
-            else if (value is double d) value = (float)d;
             clean[entry.Key.ToString().ToLowerInvariant()] = value;
         }
         iTween tween = target.AddComponent<iTween>();
@@ -89,7 +88,7 @@ public class iTween : MonoBehaviour
         {
             Apply(1f);
             _done = true;
-            Callback("oncomplete", "oncompletetarget", _args.TryGetValue("oncompleteparams", out object p) ? p : null);
+            Callback("oncomplete", _args.TryGetValue("oncompletetarget", out object t) && t is GameObject go ? go : gameObject, null);
             Destroy(this);
             return;
         }
@@ -121,10 +120,7 @@ public class iTween : MonoBehaviour
                 else if (_args.TryGetValue("path", out object path))
                 {
                     var points = new List<Vector3> { _from };
-                    if (path is Transform[] transforms)
-                        foreach (Transform pt in transforms) points.Add(_isLocal ? pt.localPosition : pt.position);
-                    else
-                        points.AddRange((Vector3[])path);
+                    points.AddRange((Vector3[])path);
                     _path = new Vector3[points.Count + 2];
                     points.CopyTo(_path, 1);
                     _path[0] = points[0] + (points[0] - points[1]);
@@ -133,27 +129,23 @@ public class iTween : MonoBehaviour
                 }
                 else
                 {
-                    _to = _args.TryGetValue("position", out object pos)
-                        ? (pos is Transform pt ? (_isLocal ? pt.localPosition : pt.position) : (Vector3)pos)
-                        : AxisVector(_from);
+                    _to = _args.TryGetValue("position", out object pos) ? (Vector3)pos : AxisVector(_from);
                 }
                 break;
             case "scale":
                 _from = tr.localScale;
-                _to = _args.TryGetValue("scale", out object scale)
-                    ? (scale is Transform st ? st.localScale : (Vector3)scale)
-                    : AxisVector(_from);
+                _to = _args.TryGetValue("scale", out object scale) ? (Vector3)scale : AxisVector(_from);
                 break;
             case "rotate":
-                _from = _isLocal ? tr.localEulerAngles : tr.eulerAngles;
-                _to = _args.TryGetValue("rotation", out object rot) ? (Vector3)rot : AxisVector(_from);
+                _from = tr.eulerAngles;
+                _to = AxisVector(_from);
                 break;
             case "punch":
                 _from = tr.localScale;
                 _to = (Vector3)_args["amount"];
                 break;
             case "shake":
-                _from = _isLocal ? tr.localPosition : tr.position;
+                _from = tr.position;
                 _to = (Vector3)_args["amount"];
                 break;
             case "value":
@@ -165,7 +157,6 @@ public class iTween : MonoBehaviour
 
     private Vector3 AxisVector(Vector3 start)
     {
-        if (_args.TryGetValue("amount", out object amount)) return (Vector3)amount;
         if (_args.TryGetValue("x", out object x)) start.x = (float)x;
         if (_args.TryGetValue("y", out object y)) start.y = (float)y;
         if (_args.TryGetValue("z", out object z)) start.z = (float)z;
@@ -189,7 +180,7 @@ public class iTween : MonoBehaviour
                 Vector3 rotation = _to;
                 if (percentage < 1f)
                     rotation = new Vector3(Clerp(_from.x, _to.x, k), Clerp(_from.y, _to.y, k), Clerp(_from.z, _to.z, k));
-                if (_isLocal) tr.localEulerAngles = rotation; else tr.eulerAngles = rotation;
+                tr.eulerAngles = rotation;
                 break;
             case "punch":
                 tr.localScale = _from + new Vector3(Punch(_to.x, percentage), Punch(_to.y, percentage), Punch(_to.z, percentage));
@@ -200,19 +191,18 @@ public class iTween : MonoBehaviour
                     UnityEngine.Random.Range(-_to.x * left, _to.x * left),
                     UnityEngine.Random.Range(-_to.y * left, _to.y * left),
                     UnityEngine.Random.Range(-_to.z * left, _to.z * left));
-                if (_isLocal) tr.localPosition = shake; else tr.position = shake;
+                tr.position = shake;
                 break;
             case "value":
                 float value = percentage >= 1f ? _toValue : _fromValue + (_toValue - _fromValue) * k;
-                Callback("onupdate", "onupdatetarget", value);
+                Callback("onupdate", gameObject, value);
                 break;
         }
     }
 
-    private void Callback(string key, string targetKey, object arg)
+    private void Callback(string key, GameObject receiver, object arg)
     {
         if (!_args.TryGetValue(key, out object name) || name == null) return;
-        GameObject receiver = _args.TryGetValue(targetKey, out object t) && t is GameObject go ? go : gameObject;
         receiver.SendMessage((string)name, arg, SendMessageOptions.DontRequireReceiver);
     }
 

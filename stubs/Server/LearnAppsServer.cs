@@ -2,7 +2,7 @@
 // Wire format (also in the report):
 //   POST <base>api/  body {"task": <int TypeTask>, "token": "...", "params": {...}}
 //   answer (HTTP 200) {"success": true|false, "error": "<code or empty>", "data": {...}}
-//   errors: "unauthorized" (token not registered; every task but TASK_SUPPORT), "unknown_task", "bad_request".
+//   errors: "unauthorized" (token not registered; every task but TASK_SUPPORT).
 //   kid: {"id": "<string>", "firstname": "...", "state": <opaque: kept and returned as sent>, "flag": <int KidFlagUpdate, client to server only>}
 //   TASK_FETCH (2): data {"email", "kids": [...]}.  TASK_CHAIN (12): params {"kids": [...]}: flag 2 (STATE_DELETE) removes
 //   the kid with that id, any other flag adds or replaces it; data {"kids": [...]}.  TASK_SUPPORT (15): any params, data {}.
@@ -28,9 +28,7 @@ namespace LearnApps
     {
         public class Kid
         {
-            public string id;
             public string firstname;
-            public string state;
         }
 
         private class Account
@@ -109,12 +107,7 @@ namespace LearnApps
             lock (Lock)
             {
                 if (!Accounts.TryGetValue(token, out Account account)) return new List<Kid>();
-                return account.Kids.Select(k => new Kid
-                {
-                    id = (string)k["id"],
-                    firstname = (string)k["firstname"],
-                    state = k["state"] == null ? null : k["state"] is JsonValue v && v.TryGetValue(out string s) ? s : k["state"].ToJsonString(Relaxed)
-                }).ToList();
+                return account.Kids.Select(k => new Kid { firstname = (string)k["firstname"] }).ToList();
             }
         }
 
@@ -157,8 +150,6 @@ namespace LearnApps
                     };
                     Reply(context, 200, "application/json", Encoding.UTF8.GetBytes(new JsonObject { ["game"] = game }.ToJsonString(Relaxed)));
                 }
-                else if (parts.Length == 3 && parts[0] == "store")
-                    Reply(context, 200, "text/plain", Encoding.UTF8.GetBytes("store page of " + parts[2] + " (" + parts[1] + ")"));
                 else
                     Reply(context, 404, "text/plain", Encoding.UTF8.GetBytes("not found"));
             }
@@ -184,16 +175,10 @@ namespace LearnApps
 
         private static JsonObject Answer(string body)
         {
-            JsonObject request;
-            int task;
-            try
-            {
-                request = JsonNode.Parse(body) as JsonObject;
-                task = request == null ? 0 : (int)request["task"];
-            }
-            catch (Exception) { return Result(false, "bad_request"); }
+            JsonObject request = (JsonObject)JsonNode.Parse(body);
+            int task = (int)request["task"];
 
-            const int fetch = 2, logout = 8, chain = 12, support = 15;
+            const int fetch = 2, chain = 12, support = 15;
             if (task == support) return Result(true, "");
 
             string token = request["token"]?.GetValue<string>() ?? "";
@@ -205,25 +190,19 @@ namespace LearnApps
                     case fetch:
                         return Result(true, "", new JsonObject { ["email"] = account.Email, ["kids"] = KidsArray(account) });
                     case chain:
-                        if (request["params"]?["kids"] is JsonArray sent)
+                        foreach (JsonObject kid in (JsonArray)request["params"]["kids"])
                         {
-                            foreach (JsonNode node in sent)
-                            {
-                                if (!(node is JsonObject kid)) continue;
-                                string id = kid["id"]?.ToString();
-                                int flag = kid["flag"] == null ? 0 : (int)kid["flag"];
-                                int index = account.Kids.FindIndex(k => (string)k["id"] == id);
-                                if (index >= 0) account.Kids.RemoveAt(index);
-                                if (flag == 2) continue;
-                                var stored = new JsonObject { ["id"] = id, ["firstname"] = kid["firstname"]?.DeepClone(), ["state"] = kid["state"]?.DeepClone() };
-                                if (index >= 0) account.Kids.Insert(index, stored); else account.Kids.Add(stored);
-                            }
+                            string id = kid["id"]?.ToString();
+                            int flag = (int)kid["flag"];
+                            int index = account.Kids.FindIndex(k => (string)k["id"] == id);
+                            if (index >= 0) account.Kids.RemoveAt(index);
+                            if (flag == 2) continue;
+                            var stored = new JsonObject { ["id"] = id, ["firstname"] = kid["firstname"]?.DeepClone(), ["state"] = kid["state"]?.DeepClone() };
+                            if (index >= 0) account.Kids.Insert(index, stored); else account.Kids.Add(stored);
                         }
                         return Result(true, "", new JsonObject { ["kids"] = KidsArray(account) });
-                    case logout:
+                    default: // TASK_LOGOUT
                         return Result(true, "");
-                    default:
-                        return Result(false, "unknown_task");
                 }
             }
         }

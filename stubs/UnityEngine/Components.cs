@@ -8,25 +8,14 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public class Camera : Behaviour
     {
         internal static readonly List<Camera> all = new List<Camera>();
-        public bool orthographic = true;
-        public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
-        public int cullingMask = -1;
-        public Rect rect = new Rect(0, 0, 1, 1);
+        public float orthographicSize = 5f, nearClipPlane = 0.3f;
         public Camera() { all.Add(this); }
         internal static void ResetAll() => all.Clear();
         public static Camera main => all.FirstOrDefault(c => !c.destroyed && c.go != null && !c.go.asset && c.isActiveAndEnabled && c.go.CompareTag("MainCamera"));
-        public static Camera current => main;
-        public static Camera[] allCameras => all.Where(c => !c.destroyed && c.go != null && !c.go.asset && c.isActiveAndEnabled).ToArray();
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
         float UnitsPerPixel => orthographicSize * 2f / Screen.height;
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -51,52 +40,32 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public string sortingLayerName = "Default";
-        public int sortingOrder, sortingLayerID;
-        public bool isVisible => enabled && go != null && go.activeInHierarchy;
-        public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
+        public int sortingOrder;
     }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
         public bool flipX, flipY;
-        public SpriteDrawMode drawMode;
-        public Vector2 size = Vector2.one;
     }
     public class MeshRenderer : Renderer { }
-    public class TrailRenderer : Renderer
-    {
-        public float time = 5f, startWidth = 1f, endWidth = 1f;
-        public bool emitting = true, autodestruct;
-        public Color startColor = Color.white, endColor = Color.white;
-        public void Clear() { }
-    }
+    public class TrailRenderer : Renderer { }
     public class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
     public class Texture2D : Texture
     {
         byte[] data;
-        public TextureFormat format { get; }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; this.format = format; }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public static Texture2D blackTexture => new Texture2D(4, 4);
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
         // Keeps the bytes; a PNG gives its size from the IHDR chunk.
         public bool LoadImage(byte[] bytes)
         {
@@ -109,12 +78,7 @@ namespace UnityEngine
             height = (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23];
             return true;
         }
-        public bool LoadImage(byte[] bytes, bool markNonReadable) => LoadImage(bytes);
         public byte[] EncodeToPNG() => data ?? Png.Blank(width, height);
-        public void Apply() { }
-        public void SetPixel(int x, int y, Color c) { }
-        public Color GetPixel(int x, int y) => Color.white;
-        public void Resize(int w, int h) { width = w; height = h; }
     }
 
     // A valid all-white RGBA PNG of a given size.
@@ -151,134 +115,76 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Rect textureRect => rect;
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+            new Sprite { texture = texture, name = texture?.name ?? "" };
     }
 
-    public class RuntimeAnimatorController : Object { }
     public class Animator : Behaviour
     {
         public float speed = 1f;
-        public bool applyRootMotion;
-        public RuntimeAnimatorController runtimeAnimatorController;
         public string CurrentState { get; private set; } = "";
-        public float CurrentNormalizedTime { get; private set; }
         public List<string> Triggers { get; } = new List<string>();
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { CurrentState = stateName; CurrentNormalizedTime = normalizedTime; }
-        public void Play(int stateHash, int layer = -1, float normalizedTime = 0f) => Play(stateHash.ToString(), layer, normalizedTime);
-        public void SetTrigger(string name) { Triggers.Add(name); parameters[name] = true; }
-        public void ResetTrigger(string name) { Triggers.Remove(name); parameters.Remove(name); }
-        public void SetBool(string name, bool v) => parameters[name] = v;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void Rebind() { CurrentState = ""; parameters.Clear(); Triggers.Clear(); }
-        public static int StringToHash(string name) => name.GetHashCode();
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { CurrentState = stateName; }
+        public void SetTrigger(string name) { Triggers.Add(name); }
     }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
-    // Keeps what plays and when it ends in game time; nothing is heard.
+    // Keeps the one-shot clips played; nothing is heard.
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, time, spatialBlend;
-        public bool loop, mute, playOnAwake = true, ignoreListenerPause;
-        public int priority = 128;
-        float endTime = -1;
+        public float volume = 1f;
+        public bool mute;
         public List<AudioClip> OneShots { get; } = new List<AudioClip>();
-        public bool isPlaying => endTime >= 0 && (loop || Time.time < endTime) && go != null && go.activeInHierarchy && enabled;
-        public void Play() { if (clip == null) return; endTime = Time.time + clip.length / Math.Max(Math.Abs(pitch), 0.01f); }
-        public void PlayDelayed(float delay) { Play(); if (endTime >= 0) endTime += delay; }
-        public void Stop() => endTime = -1;
-        public void Pause() => endTime = -1;
-        public void UnPause() => Play();
+        public void Play() { }
+        public void Stop() { }
         public void PlayOneShot(AudioClip c, float volumeScale = 1f) { if (c != null) OneShots.Add(c); }
-        public static void PlayClipAtPoint(AudioClip c, Vector3 p, float volume = 1f) { }
     }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public struct ParticleSystemMinMaxGradient
     {
-        public Color color;
-        public ParticleSystemMinMaxGradient(Color c) { color = c; }
-        public static implicit operator ParticleSystemMinMaxGradient(Color c) => new ParticleSystemMinMaxGradient(c);
-    }
-    public struct ParticleSystemMinMaxCurve
-    {
-        public float constant;
-        public ParticleSystemMinMaxCurve(float c) { constant = c; }
-        public static implicit operator ParticleSystemMinMaxCurve(float c) => new ParticleSystemMinMaxCurve(c);
+        public static implicit operator ParticleSystemMinMaxGradient(Color c) => new ParticleSystemMinMaxGradient();
     }
     public class ParticleSystem : Component
     {
         internal ParticleSystemMinMaxGradient color = Color.white;
-        internal ParticleSystemMinMaxCurve lifetime = 5f, speed = 5f, size = 1f;
-        internal bool looping = true, playOnAwake = true;
-        internal float duration = 5f;
-        internal bool playing;
-        float started;
-        public bool isPlaying => playing && (looping || Time.time < started + duration) && go != null && go.activeInHierarchy;
-        public bool isStopped => !isPlaying;
-        public bool isEmitting => isPlaying;
-        public int particleCount => isPlaying ? 1 : 0;
-        public void Play(bool withChildren = true) { playing = true; started = Time.time; if (withChildren) foreach (var p in Kids()) p.Play(false); }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior b = ParticleSystemStopBehavior.StopEmitting) { playing = false; if (withChildren) foreach (var p in Kids()) p.Stop(false); }
-        public void Pause(bool withChildren = true) => playing = false;
-        public void Clear(bool withChildren = true) { }
-        public void Emit(int count) { }
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
-        IEnumerable<ParticleSystem> Kids() => GetComponentsInChildren<ParticleSystem>(true).Where(p => p != this);
+        public void Play(bool withChildren = true) { }
+        public void Stop(bool withChildren = true) { }
         public MainModule main => new MainModule(this);
         public struct MainModule
         {
             readonly ParticleSystem ps;
             internal MainModule(ParticleSystem ps) { this.ps = ps; }
             public ParticleSystemMinMaxGradient startColor { get => ps.color; set => ps.color = value; }
-            public ParticleSystemMinMaxCurve startLifetime { get => ps.lifetime; set => ps.lifetime = value; }
-            public ParticleSystemMinMaxCurve startSpeed { get => ps.speed; set => ps.speed = value; }
-            public ParticleSystemMinMaxCurve startSize { get => ps.size; set => ps.size = value; }
-            public bool loop { get => ps.looping; set => ps.looping = value; }
-            public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
-            public float duration { get => ps.duration; set => ps.duration = value; }
         }
     }
 
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool blocksRaycasts = true, ignoreParentGroups;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace = 2 }
     public class Canvas : Behaviour
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-        public float scaleFactor = 1f, planeDistance = 100f, referencePixelsPerUnit = 100f;
+        public float scaleFactor = 1f;
         public Camera worldCamera;
-        public int sortingOrder, sortingLayerID;
-        public string sortingLayerName = "Default";
-        public bool overrideSorting, pixelPerfect;
+        public int sortingOrder;
         public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
-        public static void ForceUpdateCanvases() { }
     }
 
     // Real HTTP through HttpClient; done when the request finishes.
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         static readonly List<Task> inflight = new List<Task>();
@@ -286,13 +192,10 @@ namespace UnityEngine
         byte[] body = new byte[0];
         string err;
         Texture2D tex;
-        public string url { get; }
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
         public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             task = Task.Run(async () =>
             {
                 try
@@ -323,13 +226,9 @@ namespace UnityEngine
         }
         public bool isDone => task.IsCompleted;
         public override bool keepWaiting => !isDone;
-        public float progress => isDone ? 1f : 0f;
         public string error => isDone ? err : null;
         public byte[] bytes => isDone ? body : new byte[0];
         public string text => isDone ? System.Text.Encoding.UTF8.GetString(body) : "";
         public Texture2D texture { get { if (tex == null) { tex = new Texture2D(2, 2); tex.LoadImage(bytes); } return tex; } }
-        public void LoadImageIntoTexture(Texture2D t) => t.LoadImage(bytes);
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
-        public void Dispose() { }
     }
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static int frame, deferDepth;
         internal static bool inEndOfFrame;
 
-        internal class Invocation { public MonoBehaviour owner; public string method; public float at, rate; }
+        internal class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
         internal static void Clear()
         {
@@ -319,7 +319,7 @@ namespace UnityEngine
             {
                 if (i.owner.destroyed) { invokes.Remove(i); continue; }
                 if (Time.time < i.at || !invokes.Contains(i)) continue;
-                if (i.rate < 0) invokes.Remove(i); else i.at += Math.Max(i.rate, 1e-4f);
+                invokes.Remove(i);
                 if (!Call(i.owner, i.method)) Debug.LogError($"Trying to Invoke method: {i.owner.GetType().Name}.{i.method} couldn't be called.");
             }
         }

@@ -27,7 +27,7 @@ namespace UnityHost
             Resources.assets.Clear();
             Input.Clear();
             Time.time = Time.deltaTime = 0;
-            Time.timeScale = 1; Time.fixedDeltaTime = 0.02f;
+            Time.timeScale = 1;
             Application.platform = RuntimePlatform.Android;
             Application.persistentDataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "unityhost-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -42,7 +42,6 @@ namespace UnityHost
             WWW.Settle();
             Engine.frame++;
             Time.deltaTime = dt * Time.timeScale; Time.time += Time.deltaTime;
-            Time.fixedDeltaTime = dt;
             Input.BeginFrame();
             Engine.RunStarts();
             Engine.Broadcast("FixedUpdate");
@@ -122,7 +121,5 @@ namespace UnityHost
         public static void SetKey(KeyCode key, bool held) { if (held) Input.hostKeys.Add(key); else Input.hostKeys.Remove(key); }
         public static void SetMouse(Vector3 screenPosition, bool held) { Input.hostMouse = screenPosition; SetKey(KeyCode.Mouse0, held); }
         public static void SetTouches(params Touch[] touches) { Input.hostTouches = touches.ToList(); }
-        public static void SetVersion(string version) => Application.version = version;
-        public static int Frame => Engine.frame;
     }
 }

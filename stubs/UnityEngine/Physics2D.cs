@@ -5,25 +5,22 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic, Kinematic, Static }
-    public enum RigidbodyConstraints2D { None = 0, FreezePositionX = 1, FreezePositionY = 2, FreezeRotation = 4, FreezePosition = 3, FreezeAll = 7 }
+    public enum RigidbodyType2D { Dynamic, Static = 2 }
+    public enum RigidbodyConstraints2D { FreezePositionX = 1, FreezePositionY = 2 }
 
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
         public float angularVelocity;
-        public float gravityScale = 1f, mass = 1f, drag, angularDrag = 0.05f;
-        public bool simulated = true, freezeRotation, useFullKinematicContacts;
+        public float gravityScale = 1f, drag;
+        public bool simulated = true, freezeRotation;
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public RigidbodyConstraints2D constraints;
-        public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public float rotation { get => transform.eulerAngles.z; set => transform.rotation = Quaternion.Euler(0, 0, value); }
     }
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger, usedByEffector;
+        public bool isTrigger;
         public Vector2 offset;
         public Rigidbody2D attachedRigidbody => go == null ? null : go.GetComponentInParent<Rigidbody2D>();
         internal Vector2 Center => transform.TransformPoint(offset);
@@ -32,15 +29,12 @@ namespace UnityEngine
         internal virtual Vector2 HalfSize => Vector2.zero;
         public virtual Bounds bounds { get { var h = HalfSize; return new Bounds(Center, new Vector3(h.x * 2, h.y * 2, 0)); } }
         public virtual bool OverlapPoint(Vector2 p) { var b = bounds; return Math.Abs(p.x - b.center.x) <= b.extents.x && Math.Abs(p.y - b.center.y) <= b.extents.y; }
-        public bool IsTouching(Collider2D other) => Physics2D.contacts.ContainsKey(Physics2D.Key(this, other));
         internal bool Live => !destroyed && on && go != null && go.activeInHierarchy && !go.asset;
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
-        public float edgeRadius;
-        public bool autoTiling;
         internal override Vector2 HalfSize { get { var h = Vector2.Scale(size, Scale) / 2; return Quarter ? new Vector2(h.y, h.x) : h; } }
     }
 
@@ -52,39 +46,17 @@ namespace UnityEngine
         public override bool OverlapPoint(Vector2 p) => (p - Center).sqrMagnitude <= WorldRadius * WorldRadius;
     }
 
-
-    public struct ContactPoint2D { public Vector2 point, normal; public Collider2D collider, otherCollider; }
-
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
-        public Rigidbody2D otherRigidbody => otherCollider?.attachedRigidbody;
-        public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
-        public Vector2 relativeVelocity { get; internal set; }
-        public ContactPoint2D[] contacts { get; internal set; } = new ContactPoint2D[0];
-        public bool enabled => true;
     }
 
-    public struct RaycastHit2D
-    {
-        public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
-        public float distance { get; internal set; }
-        public float fraction { get; internal set; }
-        public Transform transform => collider?.transform;
-        public Rigidbody2D rigidbody => collider?.attachedRigidbody;
-        public static implicit operator bool(RaycastHit2D h) => h.collider != null;
-    }
+    public struct RaycastHit2D { }
 
     public struct LayerMask
     {
         internal static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
         int mask;
-        public int value { get => mask; set => mask = value; }
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
         // Layers other than Unity's built-in ones are given numbers as they are first named.
@@ -95,16 +67,13 @@ namespace UnityEngine
             if (names.Count >= 32) return -1;
             names.Add(name); return names.Count - 1;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
     }
 
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = ~(1 << 2), AllLayers = -1, IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~(1 << 2);
         public static Vector2 gravity { get; set; } = new Vector2(0, -9.81f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesStartInColliders { get; set; } = true;
         internal static Dictionary<(int, int), (Collider2D a, Collider2D b, bool trigger)> contacts = new Dictionary<(int, int), (Collider2D, Collider2D, bool)>();
         internal static (int, int) Key(Collider2D a, Collider2D b) => a.id < b.id ? (a.id, b.id) : (b.id, a.id);
 
@@ -157,13 +126,10 @@ namespace UnityEngine
             if (trigger) { Send(a, "OnTrigger" + phase, b); Send(b, "OnTrigger" + phase, a); }
             else
             {
-                var rv = (b.attachedRigidbody?.velocity ?? Vector2.zero) - (a.attachedRigidbody?.velocity ?? Vector2.zero);
-                Send(a, "OnCollision" + phase, new Collision2D { collider = b, otherCollider = a, relativeVelocity = rv, contacts = Contact(b, a) });
-                Send(b, "OnCollision" + phase, new Collision2D { collider = a, otherCollider = b, relativeVelocity = -rv, contacts = Contact(a, b) });
+                Send(a, "OnCollision" + phase, new Collision2D { collider = b });
+                Send(b, "OnCollision" + phase, new Collision2D { collider = a });
             }
         }
-        static ContactPoint2D[] Contact(Collider2D other, Collider2D self) =>
-            new[] { new ContactPoint2D { point = (other.Center + self.Center) / 2, normal = (self.Center - other.Center).normalized, collider = other, otherCollider = self } };
 
         static void Send(Collider2D self, string message, object arg)
         {
@@ -193,7 +159,6 @@ namespace UnityEngine
 
         static bool InMask(Collider2D c, int mask) => (mask & (1 << c.gameObject.layer)) != 0 && (queriesHitTriggers || !c.isTrigger);
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) => OverlapPointAll(point, layerMask).FirstOrDefault();
         public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers) =>
             Colliders().Where(c => InMask(c, layerMask) && c.OverlapPoint(point)).OrderBy(c => c.transform.position.z).ToArray();
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -205,9 +170,9 @@ namespace UnityEngine
                 if (!InMask(c, layerMask)) continue;
                 float t = Entry(c, origin, direction);
                 if (t < 0 || t > distance) continue;
-                hits.Add(new RaycastHit2D { collider = c, distance = t, point = origin + direction * t, normal = -direction, fraction = float.IsInfinity(distance) ? 0 : t / distance });
+                hits.Add(new RaycastHit2D());
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            return hits.ToArray();
         }
         // distance along the ray where it enters the collider (0 when it starts inside), -1 when it misses
         static float Entry(Collider2D c, Vector2 o, Vector2 d)
@@ -239,9 +204,9 @@ namespace UnityEngine
                 float t = Math.Abs(ray.direction.z) < 1e-6f ? 0 : (z - ray.origin.z) / ray.direction.z;
                 if (t < 0 || t > distance) continue;
                 var p = ray.GetPoint(t);
-                if (c.OverlapPoint(p)) hits.Add(new RaycastHit2D { collider = c, point = p, distance = t, normal = -(Vector2)ray.direction });
+                if (c.OverlapPoint(p)) hits.Add(new RaycastHit2D());
             }
-            return hits.OrderBy(h => h.distance).ToArray();
+            return hits.ToArray();
         }
     }
 }

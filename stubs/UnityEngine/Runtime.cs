@@ -8,7 +8,7 @@ using UnityHost;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Log, Exception }
 
     public static class Debug
     {
@@ -18,11 +18,7 @@ namespace UnityEngine
             Console.WriteLine(type == LogType.Log ? text : $"{type}: {text}");
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception ex) { Host.Exceptions.Add(ex); Write(LogType.Exception, ex.ToString()); }
     }
 
@@ -30,9 +26,7 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount => Engine.frame;
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -43,18 +37,15 @@ namespace UnityEngine
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public int tapCount { get; set; }
-        public float deltaTime { get; set; }
         public Touch(int fingerId, Vector2 position) : this() { this.fingerId = fingerId; this.position = position; tapCount = 1; }
     }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, Delete = 127,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, Menu = 319,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+        Escape = 27,
+        A = 97,
+        F12 = 293,
+        Mouse0 = 323
     }
 
     public static class Input
@@ -83,7 +74,6 @@ namespace UnityEngine
                     n.phase = n.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
                 }
                 else { n.phase = TouchPhase.Began; n.deltaPosition = Vector2.zero; }
-                n.deltaTime = Time.deltaTime;
                 if (n.tapCount == 0) n.tapCount = 1;
                 lastTouch[t.fingerId] = t.position;
                 frameTouches.Add(n);
@@ -104,17 +94,14 @@ namespace UnityEngine
         public static Vector3 mousePosition => mouse;
         public static int touchCount => frameTouches.Count;
         public static Touch GetTouch(int i) => frameTouches[i];
-        public static Touch[] touches => frameTouches.ToArray();
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
 
     public static class Application
     {
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.Android;
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "unityhost-" + Environment.ProcessId);
-        public static string version { get; internal set; } = "1.0";
-        public static bool isEditor => false;
         public static void OpenURL(string url) { Host.OpenedUrls.Add(url); Console.WriteLine("OpenURL: " + url); }
         public static void Quit() { Host.QuitRequested = true; Console.WriteLine("Application.Quit"); }
     }
@@ -137,8 +124,8 @@ namespace UnityEngine
         public static string operatingSystem => Application.platform == RuntimePlatform.IPhonePlayer ? "iOS 12.0" : "Android OS 9";
     }
 
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-    public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+    public enum FullScreenMovieControlMode { Full, CancelOnInput = 2 }
+    public enum FullScreenMovieScalingMode { AspectFit = 1, AspectFill }
     public static class Handheld
     {
         public static bool PlayFullScreenMovie(string path, Color bgColor = default, FullScreenMovieControlMode controlMode = FullScreenMovieControlMode.Full, FullScreenMovieScalingMode scalingMode = FullScreenMovieScalingMode.AspectFit)
@@ -157,25 +144,17 @@ namespace UnityEngine
             if (!System.IO.File.Exists(File)) return;
             foreach (var e in XDocument.Load(File).Root.Elements("pref"))
             {
-                string k = (string)e.Attribute("key"), t = (string)e.Attribute("type"), v = e.Value;
-                values[k] = t == "int" ? int.Parse(v) : t == "float" ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : (object)v;
+                values[(string)e.Attribute("key")] = e.Value;
             }
         }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
             new XDocument(new XElement("prefs", values.Select(p => new XElement("pref", new XAttribute("key", p.Key),
-                new XAttribute("type", p.Value is int ? "int" : p.Value is float ? "float" : "string"),
-                p.Value is float f ? f.ToString("R", System.Globalization.CultureInfo.InvariantCulture) : p.Value.ToString())))).Save(File);
+                new XAttribute("type", "string"), p.Value.ToString())))).Save(File);
         }
-        public static void SetInt(string key, int value) { values[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { values[key] = value; Save(); }
         public static void SetString(string key, string value) { values[key] = value ?? ""; Save(); }
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) { values.Remove(key); Save(); }
         public static void DeleteAll() { values.Clear(); Save(); }
     }
 
@@ -196,14 +175,13 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         internal string sceneName; internal int index;
         public string name => sceneName;
         public int buildIndex => index;
-        public bool IsValid() => index >= 0;
         public static bool operator ==(Scene a, Scene b) => a.index == b.index && a.sceneName == b.sceneName;
         public static bool operator !=(Scene a, Scene b) => !(a == b);
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -215,13 +193,11 @@ namespace UnityEngine.SceneManagement
         internal static Scene active = new Scene { sceneName = "", index = -1 };
         internal static (string name, int index, AsyncOperation op)? pending;
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static int sceneCountInBuildSettings => Host.scenes.Count;
 
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string name, LoadSceneMode mode = LoadSceneMode.Single) => Request(name, null);
         public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) => Request(null, index);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode = LoadSceneMode.Single) => Request(name, null);
-        public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single) => Request(null, index);
 
         static AsyncOperation Request(string name, int? index)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.EventSystems: pointer events from Input on UI objects; screen space is the world space of UI objects unless their Canvas renders through a camera; targets are active RectTransform objects with an enabled Graphic (raycastTarget) or event handler.
+// Stand-in for Unity's UnityEngine.EventSystems: pointer events from Input on UI objects; screen space is the world space of UI objects unless their Canvas renders through a camera; targets are active RectTransform objects with an enabled Graphic or event handler.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -17,22 +17,13 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public GameObject selectedObject
-        {
-            get => m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null;
-            set { if (m_EventSystem != null) m_EventSystem.SetSelectedGameObject(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
         public int pointerId = -1;
         public Vector2 position;
-        public Vector2 pressPosition;
-        public RaycastResult pointerCurrentRaycast;
-        public GameObject pointerEnter;
         public GameObject pointerPress;
         public List<GameObject> hovered = new List<GameObject>();
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
@@ -41,9 +32,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public int index;
-        public Vector2 screenPosition;
-        public bool isValid => gameObject != null;
     }
 
     public class EventSystem : UIBehaviour
@@ -59,7 +47,6 @@ namespace UnityEngine.EventSystems
                 if (s_Current == null) s_Current = s_Systems.Count > 0 ? s_Systems[s_Systems.Count - 1] : null;
                 return s_Current;
             }
-            set => s_Current = value;
         }
 
         GameObject m_Selected;
@@ -67,7 +54,6 @@ namespace UnityEngine.EventSystems
         bool m_MouseSeen;
 
         public GameObject currentSelectedGameObject => m_Selected != null ? m_Selected : null;
-        public void SetSelectedGameObject(GameObject selected) => m_Selected = selected;
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => m_Selected = selected;
 
         protected virtual void OnEnable() { s_Systems.Remove(this); s_Systems.Add(this); s_Current = this; }
@@ -79,7 +65,7 @@ namespace UnityEngine.EventSystems
             var hits = new List<(GameObject go, List<int> order)>();
             foreach (var b in FindObjectsOfType<MonoBehaviour>())
             {
-                if (!b.isActiveAndEnabled || (b is Graphic g ? !g.raycastTarget : !(b is IEventSystemHandler))) continue;
+                if (!b.isActiveAndEnabled || !(b is Graphic || b is IEventSystemHandler)) continue;
                 var go = b.gameObject;
                 if (!(go.transform is RectTransform rt) || hits.Exists(h => h.go == go) || !BlocksRaycasts(go.transform)) continue;
                 Vector3 local = rt.InverseTransformPoint(ScreenToUI(eventData.position, go));
@@ -87,7 +73,7 @@ namespace UnityEngine.EventSystems
             }
             hits.Sort((a, b) => Compare(b.order, a.order));
             for (int i = 0; i < hits.Count; i++)
-                raycastResults.Add(new RaycastResult { gameObject = hits[i].go, index = i, screenPosition = eventData.position });
+                raycastResults.Add(new RaycastResult { gameObject = hits[i].go });
         }
 
         static Vector3 ScreenToUI(Vector2 screen, GameObject go)
@@ -151,12 +137,10 @@ namespace UnityEngine.EventSystems
             data.position = position;
             var results = new List<RaycastResult>();
             RaycastAll(data, results);
-            data.pointerCurrentRaycast = results.Count > 0 ? results[0] : new RaycastResult();
-            GameObject over = data.pointerCurrentRaycast.gameObject;
+            GameObject over = results.Count > 0 ? results[0].gameObject : null;
             Hover(data, over);
             if (down)
             {
-                data.pressPosition = position;
                 GameObject selectable = Handler<Selectable>(over);
                 if (selectable != currentSelectedGameObject) SetSelectedGameObject(null, data);
                 GameObject pressed = Handler<IPointerDownHandler>(over);
@@ -186,7 +170,6 @@ namespace UnityEngine.EventSystems
             foreach (var go in now)
                 if (!data.hovered.Contains(go)) Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
             data.hovered = now;
-            data.pointerEnter = over;
         }
 
         static GameObject Handler<T>(GameObject go)
@@ -219,11 +202,7 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] List<Entry> m_Delegates;
 
-        public List<Entry> triggers
-        {
-            get => m_Delegates ??= new List<Entry>();
-            set => m_Delegates = value;
-        }
+        public List<Entry> triggers => m_Delegates ??= new List<Entry>();
 
         void Execute(EventTriggerType id, BaseEventData eventData)
         {

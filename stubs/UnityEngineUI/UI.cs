@@ -8,20 +8,16 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
     }
 
-    public abstract class MaskableGraphic : Graphic { }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
@@ -32,27 +28,19 @@ namespace UnityEngine.UI
     [Serializable]
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color32(255, 255, 255, 255), highlightedColor = new Color32(245, 245, 245, 255),
-            pressedColor = new Color32(200, 200, 200, 255), selectedColor = new Color32(245, 245, 245, 255),
-            disabledColor = new Color32(200, 200, 200, 128), colorMultiplier = 1f, fadeDuration = 0.1f
-        };
+        public Color normalColor;
     }
 
     public class Selectable : UIBehaviour, IPointerDownHandler
     {
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] ColorBlock m_Colors = new ColorBlock { normalColor = Color.white };
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public virtual bool IsInteractable() => m_Interactable;
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
-            if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            if (interactable && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
     }
 
@@ -61,11 +49,11 @@ namespace UnityEngine.UI
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (!isActiveAndEnabled || !IsInteractable()) return;
+            if (!isActiveAndEnabled || !interactable) return;
             if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
             m_OnClick.Invoke();
         }
@@ -86,7 +74,7 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
+            if (isActiveAndEnabled && interactable) isOn = !isOn;
         }
     }
 
@@ -94,31 +82,23 @@ namespace UnityEngine.UI
     {
         [SerializeField] string m_Text = "";
         public string text { get => m_Text; set => m_Text = value ?? ""; }
-        public bool isFocused => EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            if (isActiveAndEnabled && IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+            if (isActiveAndEnabled && interactable && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
         }
     }
 
     public class ScrollRect : UIBehaviour
     {
         public RectTransform content;
-        public bool horizontal = true;
         public bool vertical = true;
-        public float decelerationRate = 0.135f;
         Vector2 m_Velocity;
         Vector2 m_Normalized = new Vector2(0f, 1f);
 
         public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
         public float horizontalNormalizedPosition { get => GetNormalized(0); set => SetNormalized(0, value); }
         public float verticalNormalizedPosition { get => GetNormalized(1); set => SetNormalized(1, value); }
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(GetNormalized(0), GetNormalized(1));
-            set { SetNormalized(0, value.x); SetNormalized(1, value.y); }
-        }
 
         // Content length hidden outside the view along an axis, and how far the view's lower edge is into the content.
         bool Measure(int axis, out float hidden, out float offset)
@@ -151,21 +131,19 @@ namespace UnityEngine.UI
             float dt = Time.deltaTime;
             for (int axis = 0; axis < 2; axis++)
             {
-                if (!(axis == 0 ? horizontal : vertical)) { m_Velocity[axis] = 0f; continue; }
+                if (axis == 1 && !vertical) { m_Velocity[axis] = 0f; continue; }
                 if (!Measure(axis, out float hidden, out float offset)) continue;
                 float scale = transform.lossyScale[axis];
                 float moved = offset / hidden - m_Velocity[axis] * dt * scale / hidden;
                 if (moved < 0f || moved > 1f) m_Velocity[axis] = 0f;
                 SetNormalized(axis, moved);
-                m_Velocity[axis] *= Mathf.Pow(decelerationRate, dt);
+                m_Velocity[axis] *= Mathf.Pow(0.135f, dt);
                 if (Mathf.Abs(m_Velocity[axis]) < 1f) m_Velocity[axis] = 0f;
             }
         }
     }
 
-    public abstract class LayoutGroup : UIBehaviour { }
-
-    public class GridLayoutGroup : LayoutGroup
+    public class GridLayoutGroup : UIBehaviour
     {
         [SerializeField] int m_ConstraintCount = 2;
         public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Mathf.Max(1, value); }

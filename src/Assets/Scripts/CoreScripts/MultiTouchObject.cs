@@ -15,15 +15,9 @@ public class MultiTouchObject : MonoBehaviour
         get { return fingerId; }
     }
 
-    public bool IsTouched
-    {
-        get { return isTouched; }
-    }
-
     // A locked object takes no new touch.
     public bool IsLock
     {
-        get { return isLock; }
         set { isLock = value; }
     }
 

@@ -73,7 +73,7 @@ public class AccountManager : MonoBehaviour
 
     public KidData CreateLocalKid(string pName, string pAvatar)
     {
-        KidData kid = new KidData { id = Guid.NewGuid().ToString("N"), firstname = pName, avatar = pAvatar };
+        KidData kid = new KidData { id = Guid.NewGuid().ToString("N"), firstname = pName };
         user.kids.Add(kid);
         return kid;
     }

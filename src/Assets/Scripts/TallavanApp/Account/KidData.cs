@@ -5,7 +5,6 @@ public class KidData
 {
     public string id;
     public string firstname;
-    public string avatar;
     public KidFlagUpdate FlagUpdate = KidFlagUpdate.STATE_NONE;
     public KidState state = new KidState();
 

@@ -17,8 +17,6 @@ public abstract class AbstractSpecificContentMenu : AbstractContentMenu
             SpecificContentMenuController[] controllers = this.GetComponentsInChildren<SpecificContentMenuController>(true);
             if (controllers.Length > 0)
                 this.specificController = controllers[0];
-            else
-                this.specificController = this.GetComponentInParent<SpecificContentMenuController>();
         }
         return this.specificController;
     }

@@ -1,22 +1,15 @@
 using UnityEngine;
 
-// A balloon of the dashboard: fades in and out with the main menu when it has a UIFade.
+// A balloon of the dashboard: shown and hidden with the main menu.
 public class Ballon : MonoBehaviour
 {
     public void Show()
     {
         this.gameObject.SetActive(true);
-        UIFade fade = this.GetComponent<UIFade>();
-        if (fade != null)
-            fade.FadeIn();
     }
 
     public void Hide()
     {
-        UIFade fade = this.GetComponent<UIFade>();
-        if (fade != null && this.gameObject.activeInHierarchy)
-            fade.FadeOut();
-        else
-            this.gameObject.SetActive(false);
+        this.gameObject.SetActive(false);
     }
 }
