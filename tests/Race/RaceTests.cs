@@ -2,21 +2,13 @@ using UnityEngine;
 using UnityHost;
 using Xunit;
 using static Race.RaceScene;
+using static TrackScene;
 
 namespace Race
 {
     public class RaceTests
     {
         static KidState Kid => AccountManager.Instance.CurrentKid.state;
-
-        static void Pointer(Vector3 world, bool held) => Host.SetMouse(Camera.main.WorldToScreenPoint(world), held);
-
-        static void Drag(Vector3 from, Vector3 to)
-        {
-            Pointer(from, true); Host.Step();
-            Pointer(to, true); Host.Run(0.5f);
-            Pointer(to, false); Host.Run(0.2f);
-        }
 
         // A finger taps the screen's corner on every other frame (while `more` holds) until `done`.
         static bool Tapping(System.Func<bool> more, System.Func<bool> done, float seconds)

@@ -1,5 +1,4 @@
 // The TrackGame scene (and CompetitionGame) as Unity loads it: the manager with every object it is wired to, the car, tile and arrow prefabs, and level prefabs.
-// READY
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +11,16 @@ public static class TrackScene
 {
     static Sprite S(string n) => Host.CreateSprite(n);
     static AudioClip A(string n) => Host.CreateClip(n, 0.5f);
+
+    public static void Pointer(Vector3 world, bool held) => Host.SetMouse(Camera.main.WorldToScreenPoint(world), held);
+
+    // A finger goes down on `from`, moves to `to` and lets go there.
+    public static void Drag(Vector3 from, Vector3 to)
+    {
+        Pointer(from, true); Host.Step();
+        Pointer(to, true); Host.Run(0.5f);
+        Pointer(to, false); Host.Run(0.2f);
+    }
 
     // A world object at a position, with components.
     public static GameObject O(string name, Transform parent, Vector3 pos, params Type[] comps)

@@ -11,16 +11,6 @@ namespace Track
     {
         static KidState Kid => AccountManager.Instance.CurrentKid.state;
 
-        static void Pointer(Vector3 world, bool held) => Host.SetMouse(Camera.main.WorldToScreenPoint(world), held);
-
-        // A finger goes down on `from`, moves to `to` and lets go there.
-        static void Drag(Vector3 from, Vector3 to)
-        {
-            Pointer(from, true); Host.Step();
-            Pointer(to, true); Host.Run(0.5f);
-            Pointer(to, false); Host.Run(0.2f);
-        }
-
         static void Tap(Vector3 world) { Pointer(world, true); Host.Step(); Pointer(world, false); Host.Step(); }
         static void Press(GameObject button) => button.GetComponent<EventTrigger>().OnPointerDown(new PointerEventData(EventSystem.current));
 

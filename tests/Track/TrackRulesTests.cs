@@ -10,9 +10,7 @@ namespace Track
 {
     public class TrackRulesTests
     {
-        static void Pointer(Vector3 world, bool held) => Host.SetMouse(Camera.main.WorldToScreenPoint(world), held);
         static void Move(Vector3 to) { Pointer(to, true); Host.Run(0.5f); Pointer(to, false); Host.Run(0.2f); }
-        static void Drag(Vector3 from, Vector3 to) { Pointer(from, true); Host.Step(); Move(to); }
         static ArrowButton Btn(TrackGameManager m, string n) => m.ArrowsHUD.transform.Find(n).GetComponent<ArrowButton>();
         static Vector3 At(TrackGameManager m, string n) => Btn(m, n).transform.position;
         static Vector3 Container(TrackGameManager m, int i) => m._arrowContainers[i].transform.position;
