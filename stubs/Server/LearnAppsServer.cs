@@ -6,7 +6,8 @@
 //   kid: {"id": "<string>", "firstname": "...", "state": <opaque: kept and returned as sent>, "flag": <int KidFlagUpdate, client to server only>}
 //   TASK_FETCH (2): data {"email", "kids": [...]}.  TASK_CHAIN (12): params {"kids": [...]}: flag 2 (STATE_DELETE) removes
 //   the kid with that id, any other flag adds or replaces it; data {"kids": [...]}.  TASK_SUPPORT (15): any params, data {}.
-//   TASK_LOGOUT (8): data {}.
+//   TASK_LOGOUT (8): data {}.  TASK_LOGIN (5): no token, params {"email", "password"} of an account added with a
+//   password; data {"token"}, else error "wrong_login".
 //   GET <base>embed/spot/en/<platform>/<appName> -> {"game": {"image": "<base>embed/icon.png", "url": "<base>store/<platform>/spotlight", "name": "Spotlight"}}
 //   GET <base>embed/icon.png -> blank 1x1 PNG. Repeated slashes in paths are collapsed.
 using System;
@@ -34,6 +35,7 @@ namespace LearnApps
         private class Account
         {
             public string Email;
+            public string Password;
             public readonly List<JsonObject> Kids = new List<JsonObject>();
         }
 
@@ -92,9 +94,9 @@ namespace LearnApps
             }
         }
 
-        public static void AddAccount(string email, string token)
+        public static void AddAccount(string email, string token, string password = null)
         {
-            lock (Lock) Accounts[token] = new Account { Email = email };
+            lock (Lock) Accounts[token] = new Account { Email = email, Password = password };
         }
 
         public static void AddKid(string token, string id, string firstname, string state)
@@ -178,8 +180,17 @@ namespace LearnApps
             JsonObject request = (JsonObject)JsonNode.Parse(body);
             int task = (int)request["task"];
 
-            const int fetch = 2, chain = 12, support = 15;
+            const int login = 5, fetch = 2, chain = 12, support = 15;
             if (task == support) return Result(true, "");
+            if (task == login)
+            {
+                string email = (string)request["params"]["email"], password = (string)request["params"]["password"];
+                lock (Lock)
+                    foreach (KeyValuePair<string, Account> pair in Accounts)
+                        if (pair.Value.Password != null && pair.Value.Email == email && pair.Value.Password == password)
+                            return Result(true, "", new JsonObject { ["token"] = pair.Key });
+                return Result(false, "wrong_login");
+            }
 
             string token = request["token"]?.GetValue<string>() ?? "";
             lock (Lock)

@@ -63,6 +63,9 @@ namespace Accounts
                 m.btnSwitchKid = O("SwitchKid", m); m.btnAddKid = O("AddKid", m);
 
                 var l = d.loginAndKidsMenu = m.contentMenuLoginAndKids = s.kidsMenu = A<ContentMenuLoginAndKids>("LoginAndKids", d, false);
+                l.panLogin = O("Login", l);
+                l.txtEmail = A<InputField>("LoginEmail", l.panLogin.transform); l.txtPassword = A<InputField>("Password", l.panLogin.transform);
+                l.lblError = A<Text>("Error", l.panLogin.transform);
                 var k = l.kidManagement = s.kids = A<KidManagement>("KidManagement", l);
                 k.content = O("Content", k).transform;
                 k.txtSearchField = A<InputField>("Search", k);

@@ -85,6 +85,45 @@ namespace Accounts
             Assert.False(s.main.panOnline.activeSelf);
         }
 
+        [Fact] // J21
+        public void LoginFromTheDashboardSendsTheDevicesKidsAndTakesTheAccounts()
+        {
+            Game.Launch();
+            LearnAppsServer.AddAccount(AccountScene.Email, AccountScene.Token, "secret");
+            LearnAppsServer.AddKid(AccountScene.Token, "id-Lea", "Lea", "");
+            var s = AccountScene.Build();
+            var l = s.kidsMenu;
+            s.dashboard.RequestToOpenDashboard();
+            s.SolveEquation();
+            Assert.True(s.main.panOffline.activeSelf);
+            s.main.ShowLoginMenu();
+            Assert.Same(s.main, s.dashboard.currentMenu);
+            AccountManager.Instance.SetInApp(true);
+            s.main.ShowLoginMenu();
+            Assert.Same(l, s.dashboard.currentMenu);
+            Assert.True(l.panLogin.activeSelf);
+            Assert.False(s.kids.gameObject.activeSelf);
+
+            l.txtEmail.text = AccountScene.Email;
+            l.txtPassword.text = "wrong";
+            l.Login();
+            Host.Run(0.2f);
+            Assert.True(l.lblError.gameObject.activeSelf);
+            Assert.False(AccountManager.Instance.IsConnected());
+
+            l.txtPassword.text = "secret";
+            l.Login();
+            Host.Run(0.3f);
+            Assert.Equal(AccountScene.Token, AccountManager.Instance.TokenAccount());
+            Assert.False(l.panLogin.activeSelf);
+            Assert.Equal(new[] { "Kid", "Lea" }, s.kids.content.GetComponentsInChildren<KidNameItem>().Select(i => i.Kid.FirstName));
+            Assert.Equal(new[] { "Lea", "Kid" }, LearnAppsServer.Kids(AccountScene.Token).Select(k => k.firstname));
+            s.dashboard.Back();
+            Assert.True(s.main.panOnline.activeSelf);
+            Assert.Equal(AccountScene.Email, s.main.lblEmailConnected.text);
+            Assert.Empty(Host.Exceptions);
+        }
+
         [Fact]
         public void MoreAppsIconShowsTheSpotlightAndOpensItsStorePageAfterTheEquation()
         {

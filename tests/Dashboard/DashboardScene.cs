@@ -44,7 +44,6 @@ namespace Dashboard
                 rate.panClickOut = Scenes.Add<UIFade>("ClickOut", rate.transform, false);
                 rate.panRateUs = Scenes.Add<UISlide>("PanRateUs", rate.transform, false);
 
-                main.contentMenuLoginAndKids = dash.loginAndKidsMenu = Menu<ContentMenuLoginAndKids>("ContentMenuLoginAndKids", dash);
                 var settings = s.Settings = Menu<ContentMenuSettings>("ContentMenuSettings", dash);
                 settings.chkMusic = Scenes.Add<Toggle>("Music", settings.transform);
                 settings.chkMusic.onValueChanged.AddListener(on => settings.OnMusicSettingPressed());

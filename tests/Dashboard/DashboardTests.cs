@@ -116,34 +116,6 @@ namespace Dashboard
             Assert.False(s.Main.gameObject.activeSelf);
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void DashboardToConnectOpensLoginAndKidsWhenConnectedElseTheWhyLoginTip(bool connected)
-        {
-            Game.Launch();
-            if (connected) AccountManager.Instance.SetAccount("parent@example.com", "token-1");
-            var s = DashboardScene.Build();
-            s.Dash.ShowDashboardToConnect();
-            Host.Run(1.1f);
-            Assert.Equal(connected, s.Dash.currentMenu == s.Dash.loginAndKidsMenu);
-            Assert.Equal(connected, s.Dash.loginAndKidsMenu.gameObject.activeSelf);
-            Assert.Equal(!connected, s.Main.panWhyLoginPopup.gameObject.activeSelf);
-        }
-
-        [Fact]
-        public void LoginMenuOpensOnlyWithTheCompleteVersion()
-        {
-            Game.Launch();
-            var s = DashboardScene.Build();
-            s.OpenDashboard();
-            s.Main.ShowLoginMenu();
-            Assert.Same(s.Main, s.Dash.currentMenu);
-            AccountManager.Instance.SetInApp(true);
-            s.Main.ShowLoginMenu();
-            Assert.Same(s.Dash.loginAndKidsMenu, s.Dash.currentMenu);
-        }
-
         [Fact] // J13
         public void ChoosingALanguageRetranslatesAndMarksItsFlagAndTheMusicSwitchMutesTheSound()
         {

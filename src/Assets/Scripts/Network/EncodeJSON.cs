@@ -13,6 +13,14 @@ public static class EncodeJSON
         return CreateTaskJSON(TypeTask.TASK_LOGOUT, pToken, new JSONObject(JSONObject.Type.OBJECT));
     }
 
+    public static string CreateParam_LoginJSON(string pEmail, string pPassword)
+    {
+        JSONObject param = new JSONObject(JSONObject.Type.OBJECT);
+        param.AddField("email", pEmail);
+        param.AddField("password", pPassword);
+        return CreateTaskJSON(TypeTask.TASK_LOGIN, null, param);
+    }
+
     public static string CreateParam_ChainJSON(string pToken, List<KidData> pKids)
     {
         JSONObject kids = new JSONObject(JSONObject.Type.ARRAY);

@@ -66,6 +66,12 @@ public class RequestManager : MonoBehaviour
         StartCoroutine(Chain(token, kids, sentFlags, EncodeJSON.CreateParam_ChainJSON(token, kids), pType, pCallback));
     }
 
+    // Answers the account's token in its data ("token") when the e-mail and password are right.
+    public void RequestLogin(string pEmail, string pPassword, Action<ResponseRequest> pCallback)
+    {
+        StartCoroutine(Send(TypeTask.TASK_LOGIN, EncodeJSON.CreateParam_LoginJSON(pEmail, pPassword), pResponse => Answer(pCallback, pResponse)));
+    }
+
     public void RequestFeedback(string pJson, Action<ResponseRequest> pCallback)
     {
         StartCoroutine(Send(TypeTask.TASK_SUPPORT, pJson, pResponse => Answer(pCallback, pResponse)));
