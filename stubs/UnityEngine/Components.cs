@@ -184,7 +184,7 @@ namespace UnityEngine
     }
 
     // Real HTTP through HttpClient; done when the request finishes.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         static readonly List<Task> inflight = new List<Task>();
@@ -230,5 +230,6 @@ namespace UnityEngine
         public byte[] bytes => isDone ? body : new byte[0];
         public string text => isDone ? System.Text.Encoding.UTF8.GetString(body) : "";
         public Texture2D texture { get { if (tex == null) { tex = new Texture2D(2, 2); tex.LoadImage(bytes); } return tex; } }
+        public void Dispose() { body = new byte[0]; tex = null; }
     }
 }

@@ -101,6 +101,7 @@ namespace UnityEngine
     public static class Application
     {
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.Android;
+        public static bool isEditor => false; // the host runs the game as a player build
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "unityhost-" + Environment.ProcessId);
         public static void OpenURL(string url) { Host.OpenedUrls.Add(url); Console.WriteLine("OpenURL: " + url); }
         public static void Quit() { Host.QuitRequested = true; Console.WriteLine("Application.Quit"); }

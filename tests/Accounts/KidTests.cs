@@ -221,7 +221,7 @@ namespace Accounts
             Assert.Contains(error, answer.Error().ToLower());
             Assert.Equal(KidFlagUpdate.STATE_DELETE, AccountManager.Instance.ListKids(true).Single().FlagUpdate);
             if (error == "unauthorized")
-                Assert.Equal("unauthorized", Assert.Throws<UnauthorizedAccessException>(() => CheckErrorResponse.CheckUnauthorizedException(answer.Error())).Message());
+                Assert.Equal("unauthorized", Assert.Throws<UnauthorizedAccessException>(() => CheckErrorResponse.CheckUnauthorizedException(answer.Error())).Message);
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Dashboard
 
             main.GoFacebook(); main.GoTwitter(); main.GoBlog(); main.GoMail(); main.GoRateUs();
             Assert.Equal(new[] { ContentMenuMain.facebookURL, ContentMenuMain.twitterURL, ContentMenuMain.blogURL,
-                "mailto:support@learnapps.example?subject=Busy Music&body=", "market://details?id=com.learnapps.babycoding" }, Host.OpenedUrls);
+                "mailto:support@learnapps.example?subject=Busy%20Music&body=", "market://details?id=com.learnapps.babycoding" }, Host.OpenedUrls);
 
             s.Dash.Back();
             Assert.Null(s.Dash.currentMenu);

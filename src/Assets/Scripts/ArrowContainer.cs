@@ -203,7 +203,7 @@ public class ArrowContainer : EventTrigger {
 
 	public void ShiftDown(int indexInList)
 	{
-        if(indexInList > gameManager._arrowContainers.Count)
+        if(indexInList >= gameManager._arrowContainers.Count - 1)
         {
             return;
         }

@@ -323,7 +323,7 @@ public class LevelSelection : MonoBehaviour
         var lastUnlockedBonusLevel = AccountManager.Instance.CurrentKid.state.lastUnlockedCompetitionLevel;
 
         // if is bonus race && has coins it's fine to make the car to go for it
-        if (TrackGameManager.Instance._bonusRaceUI && AccountManager.Instance.CurrentKid.state.currency < 5 && (lastUnlockedLevel < 65 && lastUnlockedBonusLevel < 20) && !isCheater)
+        if (TrackGameManager.Instance._bonusRaceUI && AccountManager.Instance.CurrentKid.state.currency < 5 && (lastUnlockedLevel < 65 || lastUnlockedBonusLevel < 20) && !isCheater)
         {
             // go back to not letting playing
             GameObject coin = levelButton.GetComponentInChildren<ParticleSystem>().gameObject.transform.parent.gameObject;
@@ -344,7 +344,7 @@ public class LevelSelection : MonoBehaviour
         onLevelButton.transform.SetSiblingIndex(1);
         onLevelButton.GetComponentInChildren<Text>().text = levelButton.transform.Find("BtnSelectLevelOff").GetComponentInChildren<Text>().text;
 
-        if (lastUnlockedLevel < 65 && lastUnlockedBonusLevel < 20 && AccountManager.Instance.CurrentKid.state.currency >= 5 && TrackGameManager.Instance._bonusRaceUI && !isCheater)
+        if ((lastUnlockedLevel < 65 || lastUnlockedBonusLevel < 20) && AccountManager.Instance.CurrentKid.state.currency >= 5 && TrackGameManager.Instance._bonusRaceUI && !isCheater)
         {
             // ensure cash is not set to negative for cheaters
             if(!isCheater)
@@ -360,7 +360,7 @@ public class LevelSelection : MonoBehaviour
         if (!TrackGameManager.Instance._bonusRaceUI)
         {
          
-            onLevelButton.transform.Find("Coupe").gameObject.SetActive(levelButton.transform.Find("BtnSelectLevelOff").transform.Find("Coupe").gameObject.activeInHierarchy);
+            onLevelButton.transform.Find("Coupe").gameObject.SetActive(levelButton.transform.Find("BtnSelectLevelOff").transform.Find("Coupe").gameObject.activeSelf);
             car.targetButton = levelButton;
             Debug.Log(car.parkedLevel + " Car Parked Level");
             if (targetLevelIndex != car.parkedLevel)

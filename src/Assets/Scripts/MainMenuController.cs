@@ -99,7 +99,7 @@ public class MainMenuController : MonoBehaviour
             }
         }
 
-        if (Input.GetKeyDown(KeyCode.A))
+        if (Application.isEditor && Input.GetKeyDown(KeyCode.A))
         {
             PlayerPrefs.DeleteAll();
         }

@@ -51,6 +51,7 @@ public class MenuEquation : MonoBehaviour {
 		else if(cursor == 1)
 		{
 			txtAnswer2.text = pNumber.ToString();
+			cursor++;
 			Validate();
 		}
 	}
@@ -94,13 +95,13 @@ public class MenuEquation : MonoBehaviour {
 	{
 		SoundManager.Instance.PlaySoundSuccess(false);
 
-		cursor = 0;
 		imgError.SetActive(true);
 
 		yield return new WaitForSeconds(1f);
 
 		txtAnswer1.text = string.Empty;
 		txtAnswer2.text = string.Empty;
+		cursor = 0;
 		imgError.SetActive(false);
 	}
 

@@ -91,11 +91,12 @@ public class MoreAppsIcon : MonoBehaviour
         yield return www;
         if (www.error == null) 
         {
-            GetComponent<Image>().sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            Texture2D iconTex = www.texture;
+            GetComponent<Image>().sprite = Sprite.Create(iconTex, new Rect(0, 0, iconTex.width, iconTex.height), new Vector2(0, 0));
 
             iTween.MoveTo(parentPanel, parentPos, 1f);
 
-            byte[] iconBytes = www.texture.EncodeToPNG();
+            byte[] iconBytes = iconTex.EncodeToPNG();
             File.WriteAllBytes(Application.persistentDataPath + "/MoreApps.png", iconBytes);
 
             PlayerPrefs.SetString("MoreAppsIcon", url);

@@ -72,6 +72,8 @@ public class UIFade : MonoBehaviour
 
 	public void FadeOut(float pDuration, float pScaleTo)
 	{
+		iTween.Stop(gameObject);
+
 		iTween.ValueTo(gameObject, iTween.Hash(
 			"from", 1,
 			"to", 0,

@@ -14,8 +14,6 @@ public class DisableForPlatform : MonoBehaviour
     // Use this for initialization
     private void Awake()
     {
-        Disable();
-
         if (Application.platform == RuntimePlatform.Android && disableIfAndroid)
         {
             Disable();

@@ -15,7 +15,7 @@ public class MultiTouchButton : MultiTouchObject
 
     public void AddObserverOnClicked( StatusUpdateOnClicked methode)
     {
-        OnClickComplete = methode.Invoke;
+        OnClickComplete += methode.Invoke;
     }
 
     private void Start()

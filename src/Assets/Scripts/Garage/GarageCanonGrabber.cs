@@ -28,7 +28,7 @@ public class GarageCanonGrabber : MultiTouchDragableObject
 
     protected override void OnDrag()
     {
-        normedMousePos = Vector3.Normalize(Input.mousePosition);
+        normedMousePos = new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height, 0);
         if (normedMousePos.x < 0.5f)
         {
             Debug.Log(normedMousePos.x);

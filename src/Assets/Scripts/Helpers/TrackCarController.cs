@@ -134,7 +134,6 @@ public class TrackCarController : BaseCarController
 						loopIteration++;
 						if (loopIteration == 10) {
 							Crash ();
-							this.gameManager.LoseLife ();
 							loopIteration = 0;
 							return;
 						} else {

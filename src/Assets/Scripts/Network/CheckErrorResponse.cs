@@ -16,9 +16,4 @@ public class UnauthorizedAccessException : System.Exception
     public UnauthorizedAccessException(string pMessage) : base(pMessage)
     {
     }
-
-    public new string Message()
-    {
-        return base.Message;
-    }
 }

@@ -62,8 +62,8 @@ public class RequestManager : MonoBehaviour
         }
         string token = account.TokenAccount();
         List<KidData> kids = account.ListKids(true).FindAll(k => k.FlagUpdate != KidFlagUpdate.STATE_NONE);
-        List<KidFlagUpdate> sentFlags = kids.ConvertAll(k => k.FlagUpdate);
-        StartCoroutine(Chain(token, kids, sentFlags, EncodeJSON.CreateParam_ChainJSON(token, kids), pType, pCallback));
+        List<string> sentKids = kids.ConvertAll(Snapshot);
+        StartCoroutine(Chain(token, kids, sentKids, EncodeJSON.CreateParam_ChainJSON(token, kids), pType, pCallback));
     }
 
     // Answers the account's token in its data ("token") when the e-mail and password are right.
@@ -88,7 +88,7 @@ public class RequestManager : MonoBehaviour
         Answer(pCallback, response);
     }
 
-    private IEnumerator Chain(string pToken, List<KidData> pKids, List<KidFlagUpdate> pSentFlags, string pJson, RequestChainType pType, Action<ResponseRequest> pCallback)
+    private IEnumerator Chain(string pToken, List<KidData> pKids, List<string> pSentKids, string pJson, RequestChainType pType, Action<ResponseRequest> pCallback)
     {
         ResponseRequest response = new ResponseRequest(TypeTask.TASK_CHAIN, true, null, null);
         if (pKids.Count > 0)
@@ -101,9 +101,9 @@ public class RequestManager : MonoBehaviour
                 for (int i = 0; i < pKids.Count; i++)
                 {
                     // A kid changed again while the request was away stays flagged.
-                    if (pKids[i].FlagUpdate != pSentFlags[i])
+                    if (Snapshot(pKids[i]) != pSentKids[i])
                         continue;
-                    if (pSentFlags[i] == KidFlagUpdate.STATE_DELETE)
+                    if (pKids[i].FlagUpdate == KidFlagUpdate.STATE_DELETE)
                         account.RemoveKid(pKids[i]);
                     else
                         pKids[i].FlagUpdate = KidFlagUpdate.STATE_NONE;
@@ -134,9 +134,16 @@ public class RequestManager : MonoBehaviour
         yield return www;
 
         ResponseRequest response = ResponseRequest.FromWWW(pTask, www);
+        www.Dispose();
         if (!response.SuccessRequest())
             Debug.Log("RequestManager: " + pTask + " failed: " + response.Error());
         pDone(response);
+    }
+
+    // A kid as it was sent: its flag, name and state.
+    private static string Snapshot(KidData pKid)
+    {
+        return pKid.FlagUpdate + pKid.firstname + AccountManager.ToXml(pKid.state);
     }
 
     private static List<KidData> ReadKids(JSONObject pKids)

@@ -298,7 +298,7 @@ public class TrackGameManager : MonoBehaviour {
             levelSelectScreen.SetActive(false);
             if (isRandomBonusRace && GetUnlockedBonusRacesNumber() > 0)
             {
-                int randomNumber = UnityEngine.Random.Range(1, GetUnlockedBonusRacesNumber());
+                int randomNumber = UnityEngine.Random.Range(1, GetUnlockedBonusRacesNumber() + 1);
                 bonusRaceID = randomNumber;
                 LoadBonusRace(bonusRaceID);
             }
@@ -323,7 +323,7 @@ public class TrackGameManager : MonoBehaviour {
                     else
                         if (_competitionMode)
                         {
-                                if (nextLevelID >= LAST_COMPETITION_INDEX)
+                                if (nextLevelID > LAST_COMPETITION_INDEX)
                                 {
                                     GoToLevelSelect();
                                 }
@@ -334,7 +334,7 @@ public class TrackGameManager : MonoBehaviour {
                         }
                         else if (!_competitionMode)
                         {
-                                if (nextLevelID >= LAST_LEVEL_INDEX)
+                                if (nextLevelID > LAST_LEVEL_INDEX)
                                 {
                                     GoToLevelSelect();
                                 }
@@ -392,7 +392,7 @@ public class TrackGameManager : MonoBehaviour {
 		}
 
 		// Android back button
-		if (Application.platform == RuntimePlatform.Android && Input.GetKey(KeyCode.Escape))
+		if (Application.platform == RuntimePlatform.Android && Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (!levelSelectScreen.activeInHierarchy)
 			{
@@ -611,9 +611,9 @@ public class TrackGameManager : MonoBehaviour {
             _gamecar.StartCoroutine("StopMoving", 0.75f);
 
         _gamecar.gameObject.GetComponent<BoxCollider2D>().enabled = false;
-        if (!_competitionMode)
+        if (!_competitionMode && !_currentLevel.isBonusRace)
             SetLevelProgressionStars();
-        else
+        else if (!_currentLevel.isBonusRace)
             SetCompetitionProgressionStars();
 
 		if (tutorialHand.activeInHierarchy)
@@ -1404,6 +1404,8 @@ public class TrackGameManager : MonoBehaviour {
 
 	public void GoToLevelSelect()
 	{
+        nextLevelID = 0;
+        isRandomBonusRace = false;
         var sceneIndex = SceneManager.GetActiveScene().buildIndex;
         SceneManager.LoadScene(sceneIndex, LoadSceneMode.Single);
 	}
@@ -1795,7 +1797,7 @@ public class TrackGameManager : MonoBehaviour {
                 else
                 {
 
-                    return (i + 1);
+                    return i;
                 }
             }
         }

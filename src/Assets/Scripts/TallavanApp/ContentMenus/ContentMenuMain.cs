@@ -103,7 +103,7 @@ public class ContentMenuMain : AbstractContentMenu
         string mailTo = "support@learnapps.example";
         string subject = "Busy Music";
         string body = string.Empty;
-        Application.OpenURL("mailto:" + mailTo + "?subject=" + subject + "&body=" + body);
+        Application.OpenURL("mailto:" + mailTo + "?subject=" + System.Uri.EscapeDataString(subject) + "&body=" + body);
     }
 
     public void ShowRateUsPopup()

@@ -33,6 +33,7 @@ public class ContentMenuSendFeedback : AbstractSpecificContentMenu
         this.panSend.GetComponent<CanvasGroup>().alpha = 1.0f;
         this.imgCoordError.SetActive(false);
         this.imgFeedbackError.SetActive(false);
+        this.currentErrorObject = null;
         if (txtEmail.text==string.Empty && AccountManager.Instance.IsConnected())
         {
             txtEmail.text = AccountManager.Instance.GetEmailAccount();
@@ -94,7 +95,7 @@ public class ContentMenuSendFeedback : AbstractSpecificContentMenu
                     }
                     catch (UnauthorizedAccessException ex)
                     {
-                        Debug.Log("Feedback: ScriptConnectWithEmail => Enter : " + ex.Message());
+                        Debug.Log("Feedback: ScriptConnectWithEmail => Enter : " + ex.Message);
                     }
                 }
                 else
