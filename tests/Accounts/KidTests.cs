@@ -191,12 +191,13 @@ namespace Accounts
 
             ResponseRequest answer = null;
             RequestManager.Instance.RequestChain(r => answer = r, RequestChainType.ChainOnly);
+            account.RenameKid("Lea", "Leah"); // while the chain is away: still to be sent after it
             Host.Run(0.2f);
 
             Assert.True(answer.SuccessRequest());
             Assert.Equal(new[] { "Lea" }, ServerNames());
-            Assert.Equal(new[] { "Kid", "Lea" }, Names(true));
-            Assert.All(account.ListKids(true), k => Assert.Equal(KidFlagUpdate.STATE_NONE, k.FlagUpdate));
+            Assert.Equal(new[] { "Kid", "Leah" }, Names(true));
+            Assert.All(account.ListKids(true), k => Assert.Equal(k == lea ? KidFlagUpdate.STATE_CREATE : KidFlagUpdate.STATE_NONE, k.FlagUpdate));
             Assert.Equal("Kid", account.CurrentKid.FirstName);
         }
 

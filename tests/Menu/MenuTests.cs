@@ -78,6 +78,9 @@ namespace Menu
 
             Assert.Null(GameObject.Find("CanvasPopupWaiting"));
             Assert.Contains(menu.menuTheme, SoundManager.Instance.audioSource.OneShots);
+            AccountManager.Instance.SaveUserData();
+            Press(KeyCode.A);
+            Assert.NotEqual("", PlayerPrefs.GetString(AccountManager.PREFS_KEY));
             Click("Classic");
             Host.Run(0.8f);
             Assert.Equal("MainMenu", Active);
@@ -267,6 +270,7 @@ namespace Menu
 
             Answer(eq, offset);
             Assert.True(eq.imgError.activeSelf);
+            eq.EnterAnswer(3); // a digit during the error is not kept
             Host.Run(1.1f);
             Assert.False(eq.imgError.activeSelf);
             Assert.Equal("", eq.txtAnswer1.text + eq.txtAnswer2.text);

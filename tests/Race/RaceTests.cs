@@ -164,9 +164,11 @@ namespace Race
             Assert.True(car.VELOCITY_FACTOR < 5.7f && ai.VELOCITY_FACTOR < 4.6f);
             Assert.True(m.speedGauge.fillAmount > 0.5f);
 
+            Kid.levelsCompletionStars[0][1] = true; // classic level 1 won with two lives: the race gives it nothing
             Assert.True(Tapping(() => car.VELOCITY_FACTOR < 7f, () => m._playerWon, 15f));
             Assert.True(Host.RunUntil(() => m.bonusEnd.activeSelf, 3f));
             Assert.Equal("GoldCup", m.bonusCupImg.sprite.name);
+            Assert.Equal(new[] { false, true, false, false }, Kid.levelsCompletionStars[0]);
             Assert.True(Next(m).levelSelectScreen.activeSelf); // unpaid: level 11 waits for the full version
             Assert.True(Kid.unlockedBonusRaces[0]);
             Assert.Empty(Host.Exceptions);
@@ -233,8 +235,7 @@ namespace Race
         {
             Game.Launch();
             PlayerPrefs.SetString("IAP", FullVersionIAP.ComputeIAPHash()); // the full version bought
-            Kid.unlockedBonusRaces[0] = true;
-            Register(1, true);
+            for (int r = 1; r <= 7; r++) { Kid.unlockedBonusRaces[r - 1] = true; Register(r, true); } // seven of eight
             StraightLevels(2, 12);
             var m = Build(false);
             m.LoadClassicLevel(2);
@@ -246,7 +247,47 @@ namespace Race
                 m = WinStraightLevel(m);
             }
             Assert.True(m._bonusRaceMode && m._currentLevel.isBonusRace);
-            Assert.Equal("1", m.levelLabel.text);
+            Assert.InRange(int.Parse(m.levelLabel.text), 1, 7);
+            m.GoToLevelSelect(); // the menu button: the level choice, not another race
+            Assert.True(Next(m).levelSelectScreen.activeSelf);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WinningTheSecondToLastLevelOpensTheLastOne(bool competition)
+        {
+            TrackGameManager m;
+            if (competition)
+            {
+                m = Competition(19, Half(3, 10, RaceObjectType.Boost));
+                Race(m);
+                m = Next(m);
+            }
+            else
+            {
+                Game.Launch();
+                PlayerPrefs.SetString("IAP", FullVersionIAP.ComputeIAPHash());
+                m = Build(false);
+                StraightLevels(64, 65);
+                m.LoadClassicLevel(64);
+                Host.Step();
+                m = WinStraightLevel(m);
+            }
+            Assert.Equal(competition ? 20 : 65, m._currentLevel._levelID);
+        }
+
+        // Every container filled with arrows, then the key: the arrows move down and the key takes the first one.
+        [Fact]
+        public void TheKeyOntoFullContainersTakesTheFirst()
+        {
+            var m = Competition(1);
+            foreach (var c in m._arrowContainers.ToArray()) Drag(m.ArrowsHUD.transform.Find("DownArrow").position, c.transform.position);
+            Drag(m.ArrowsHUD.transform.Find("Key").position, m._arrowContainers[0].transform.position);
+            var first = m._arrowContainers[0].GetComponent<ArrowContainer>();
+            Assert.False(first._isEmpty);
+            Assert.Equal(Vector2.zero, first.arrowDirection);
+            Assert.Empty(Host.Exceptions);
         }
     }
 }

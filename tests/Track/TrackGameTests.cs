@@ -126,6 +126,19 @@ namespace Track
         }
 
         [Fact]
+        public void HoldingAndroidBackLeavesTheLevelOnce()
+        {
+            var m = Play();
+            Host.RegisterScene("MainMenu", () => Host.CreateMainCamera());
+            Host.SetKey(KeyCode.Escape, true);
+            Host.Run(0.2f);
+            Host.SetKey(KeyCode.Escape, false);
+            Host.Step();
+            Assert.Equal("TrackGame", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(TrackGameManager.Instance.levelSelectScreen.activeSelf);
+        }
+
+        [Fact]
         public void ArrowCountersGoDownAndComeBack()
         {
             var m = Play();

@@ -70,6 +70,7 @@ namespace Widgets
         [Theory]
         [InlineData(RuntimePlatform.Android, true, false, false)]
         [InlineData(RuntimePlatform.IPhonePlayer, false, true, true)]
+        [InlineData(RuntimePlatform.Android, false, true, true)] // not its platform: stays
         public void PlatformObjectsAreDisabledOrDestroyedOnTheirPlatform(RuntimePlatform platform, bool ifAndroid, bool ifiOS, bool destroy)
         {
             Game.Launch();
@@ -83,8 +84,9 @@ namespace Widgets
             });
             Host.Step();
             var go = button.gameObject;
-            Assert.Equal(destroy, go == null);
-            if (!destroy) Assert.False(go.activeSelf);
+            bool here = platform == RuntimePlatform.Android ? ifAndroid : ifiOS;
+            Assert.Equal(destroy && here, go == null);
+            if (!destroy || !here) Assert.Equal(!here, go.activeSelf);
         }
 
         [Theory]
