@@ -97,7 +97,7 @@ public static class TrackScene
         m.RightArrowPrefab = Arrow("RightArrow", Vector2.right, 270);
         m.UpArrowPrefab = Arrow("UpArrow", Vector2.up, 0);
         m.DownArrowPrefab = Arrow("DownArrow", Vector2.down, 180);
-        m.LoopArrowPrefab = Arrow("LoopArrow", Vector2.zero, 0, true);
+        m.LoopArrowPrefab = Arrow("LoopArrow", Vector2.up, 0, true);
         m.KeyPrefab = Arrow("Key", Vector2.zero, 0);
 
         m.ArrowsHUD = Scenes.Obj("ArrowsHUD", c, false);

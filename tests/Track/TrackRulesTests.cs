@@ -32,6 +32,22 @@ namespace Track
             Pointer(car, true); Host.Step(); Pointer(car, false); Host.Step();
         }
 
+        // A square of intersections (4,3) (7,3) (7,6) (4,6): right, down, left, up, then the loop arrow sends
+        // the car round again from the right arrow; the tenth time round it crashes and loses one life.
+        [Fact]
+        public void TheLoopArrowRepeatsTheProgramAndTheTenthTurnCostsOneLife()
+        {
+            Game.Launch(); Build();
+            var l = Level(3, Tile(1, 3, StartTile), Tile(4, 3, IntersectionTile), Tile(7, 3, IntersectionTile),
+                Tile(10, 3, EndTile), Tile(7, 6, IntersectionTile), Tile(4, 6, IntersectionTile));
+            l._availableRightArrows = l._availableDownArrows = l._availableLeftArrows = l._availableUpArrows = l._availableLoopArrows = 1;
+            var m = Load(l);
+            Race(m, "Key", "RightArrow", "DownArrow", "LeftArrow", "UpArrow", "LoopArrow");
+            Assert.True(Host.RunUntil(() => m._playerLost, 200f));
+            Assert.Equal(2, m.totalLives);
+            Assert.Empty(Host.Exceptions);
+        }
+
         // Red teleporters at (5,3) and (5,7): the car jumps to the second, drives on and stops at (8,7)
         // with no arrow left; after the lost life it jumps again.
         [Fact]
