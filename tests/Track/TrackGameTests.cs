@@ -129,6 +129,7 @@ namespace Track
         public void HoldingAndroidBackLeavesTheLevelOnce()
         {
             var m = Play();
+            Host.SetPlatform(RuntimePlatform.Android);
             Host.RegisterScene("MainMenu", () => Host.CreateMainCamera());
             Host.SetKey(KeyCode.Escape, true);
             Host.Run(0.2f);
