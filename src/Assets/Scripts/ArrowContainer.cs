@@ -192,13 +192,13 @@ public class ArrowContainer : EventTrigger {
 		
 		newArrow.transform.localScale = associatedButton.transform.lossyScale;
 
-		ArrowController scrCtrl = newArrow.GetComponent<ArrowController>();
+		ArrowController arrowCtrl = newArrow.GetComponent<ArrowController>();
 
-        scrCtrl.Init(associatedButton);
+        arrowCtrl.Init(associatedButton);
 
-		scrCtrl.originalContainer = gameObject;
+		arrowCtrl.originalContainer = gameObject;
 
-		scrCtrl.NewTouch(pId);
+		arrowCtrl.NewTouch(pId);
 	}
 
 	public void ShiftDown(int indexInList)

@@ -28,8 +28,8 @@ public class Switch : MonoBehaviour
 
     public void OnTriggerEnter2D(Collider2D col)
     {
-        BaseCarController kt = col.GetComponent<BaseCarController>();
-        if (kt != null)
+        BaseCarController carCtrl = col.GetComponent<BaseCarController>();
+        if (carCtrl != null)
         {
             if (!activated)
             {

@@ -26,13 +26,13 @@ public class Teleporter : MonoBehaviour
     public bool PairTeleporter(List<GameObject> teleporterObjects)
     {
         bool pairFound = false;
-        foreach(GameObject ct in teleporterObjects)
+        foreach(GameObject otherTeleporter in teleporterObjects)
         {
-            if(ct.GetComponent<Teleporter>().color == this.color && ct != this.gameObject)
+            if(otherTeleporter.GetComponent<Teleporter>().color == this.color && otherTeleporter != this.gameObject)
             {
                 if (!pairFound)
                 {
-                    pairedTeleporter = ct;
+                    pairedTeleporter = otherTeleporter;
                     pairFound = true;
                 }
                 else

@@ -534,44 +534,44 @@ public class TrackGameLevel : MonoBehaviour
                 switch (val)
                 {
                     case 3:
-                        var wNormal = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                        wNormal.transform.eulerAngles = new Vector3(0, 0, 180);
-                        wNormal.GetComponent<TrackGameWall>().orientationName = "BottomLeft";
+                        var wCorner = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                        wCorner.transform.eulerAngles = new Vector3(0, 0, 180);
+                        wCorner.GetComponent<TrackGameWall>().orientationName = "BottomLeft";
                         if (_allTiles[a, b] != null)
                         {
                             Destroy(_allTiles[a, b]);
                         }
-                        _allTiles[a, b] = wNormal;
+                        _allTiles[a, b] = wCorner;
                         break;
                     case 6:
-                        var wNormal2 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                        wNormal2.transform.eulerAngles = new Vector3(0, 0, 360 + 90);
-                        wNormal2.GetComponent<TrackGameWall>().orientationName = "TopLeft";
+                        var wCorner2 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                        wCorner2.transform.eulerAngles = new Vector3(0, 0, 360 + 90);
+                        wCorner2.GetComponent<TrackGameWall>().orientationName = "TopLeft";
                         if (_allTiles[a, b] != null)
                         {
                             Destroy(_allTiles[a, b]);
                         }
-                        _allTiles[a, b] = wNormal2;
+                        _allTiles[a, b] = wCorner2;
                         break;
                     case 9:
-                        var wNormal3 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                        wNormal3.transform.eulerAngles = new Vector3(0, 0, 270);
-                        wNormal3.GetComponent<TrackGameWall>().orientationName = "BottomRight";
+                        var wCorner3 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                        wCorner3.transform.eulerAngles = new Vector3(0, 0, 270);
+                        wCorner3.GetComponent<TrackGameWall>().orientationName = "BottomRight";
                         if (_allTiles[a, b] != null)
                         {
                             Destroy(_allTiles[a, b]);
                         }
-                        _allTiles[a, b] = wNormal3;
+                        _allTiles[a, b] = wCorner3;
                         break;
                     case 12:
-                        var wNormal4 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                        wNormal4.transform.eulerAngles = new Vector3(0, 0, 360);
-                        wNormal4.GetComponent<TrackGameWall>().orientationName = "TopRight";
+                        var wCorner4 = Instantiate(wallCornerPrefab, new Vector3(firstTilePos.x + a * TILE_OFFSET, firstTilePos.y - b * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                        wCorner4.transform.eulerAngles = new Vector3(0, 0, 360);
+                        wCorner4.GetComponent<TrackGameWall>().orientationName = "TopRight";
                         if (_allTiles[a, b] != null)
                         {
                             Destroy(_allTiles[a, b]);
                         }
-                        _allTiles[a, b] = wNormal4;
+                        _allTiles[a, b] = wCorner4;
                         break;
                     default:
                         break;
@@ -713,7 +713,7 @@ public class TrackGameLevel : MonoBehaviour
             }
         }
 
-        var teleToWithPair = new List<GameObject>();
+        var pairedTeleporters = new List<GameObject>();
 
         foreach (var teleporter in _teleporterObjects)
         {
@@ -724,11 +724,11 @@ public class TrackGameLevel : MonoBehaviour
             }
             else
             {
-                teleToWithPair.Add(teleporter);
+                pairedTeleporters.Add(teleporter);
             }
         }
 
-        _teleporterObjects = teleToWithPair;
+        _teleporterObjects = pairedTeleporters;
     }
 
     public void InitSwitchGates()
@@ -736,43 +736,43 @@ public class TrackGameLevel : MonoBehaviour
         _gates = new List<GameObject>();
         _switches = new List<GameObject>();
 
-        foreach (var switches in _switchGates)
+        foreach (var switchGate in _switchGates)
         {
             GameObject gate;
             GameObject swit;
 
             if (_gates.Count > 0)
             {
-                swit = Instantiate(TrackGameManager.Instance.switchGreenPrefab, new Vector3(firstTilePos.x + switches.switchPosition.x * TILE_OFFSET, firstTilePos.y - switches.switchPosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                if (switches.gateLocationOnTile == default(GateOrientation) || switches.gateLocationOnTile == GateOrientation.Bottom)
+                swit = Instantiate(TrackGameManager.Instance.switchGreenPrefab, new Vector3(firstTilePos.x + switchGate.switchPosition.x * TILE_OFFSET, firstTilePos.y - switchGate.switchPosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                if (switchGate.gateLocationOnTile == default(GateOrientation) || switchGate.gateLocationOnTile == GateOrientation.Bottom)
                 {
-                    gate = Instantiate(TrackGameManager.Instance.gateGreenHorizPrefab, new Vector3(firstTilePos.x + switches.gatePosition.x * TILE_OFFSET, firstTilePos.y - switches.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                    gate = Instantiate(TrackGameManager.Instance.gateGreenHorizPrefab, new Vector3(firstTilePos.x + switchGate.gatePosition.x * TILE_OFFSET, firstTilePos.y - switchGate.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
                 }
                 else
                 {
-                    gate = Instantiate(TrackGameManager.Instance.gateGreenvertPrefab, new Vector3(firstTilePos.x + switches.gatePosition.x * TILE_OFFSET, firstTilePos.y - switches.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                    gate = Instantiate(TrackGameManager.Instance.gateGreenvertPrefab, new Vector3(firstTilePos.x + switchGate.gatePosition.x * TILE_OFFSET, firstTilePos.y - switchGate.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
                 }
             }
             else
             {
-                swit = Instantiate(TrackGameManager.Instance.switchPrefab, new Vector3(firstTilePos.x + switches.switchPosition.x * TILE_OFFSET, firstTilePos.y - switches.switchPosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
-                if (switches.gateLocationOnTile == default(GateOrientation) || switches.gateLocationOnTile == GateOrientation.Bottom)
+                swit = Instantiate(TrackGameManager.Instance.switchPrefab, new Vector3(firstTilePos.x + switchGate.switchPosition.x * TILE_OFFSET, firstTilePos.y - switchGate.switchPosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                if (switchGate.gateLocationOnTile == default(GateOrientation) || switchGate.gateLocationOnTile == GateOrientation.Bottom)
                 {
-                    gate = Instantiate(TrackGameManager.Instance.gateHorizPrefab, new Vector3(firstTilePos.x + switches.gatePosition.x * TILE_OFFSET, firstTilePos.y - switches.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                    gate = Instantiate(TrackGameManager.Instance.gateHorizPrefab, new Vector3(firstTilePos.x + switchGate.gatePosition.x * TILE_OFFSET, firstTilePos.y - switchGate.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
                 }
                 else
                 {
-                    gate = Instantiate(TrackGameManager.Instance.gatevertPrefab, new Vector3(firstTilePos.x + switches.gatePosition.x * TILE_OFFSET, firstTilePos.y - switches.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
+                    gate = Instantiate(TrackGameManager.Instance.gatevertPrefab, new Vector3(firstTilePos.x + switchGate.gatePosition.x * TILE_OFFSET, firstTilePos.y - switchGate.gatePosition.y * TILE_OFFSET, 0), Quaternion.identity, gameObject.transform);
                 }
             }
 
             swit.GetComponent<Switch>().Init(gate);
 
-            gate.GetComponent<Gate>().Init(switches, TILE_OFFSET / 2);
+            gate.GetComponent<Gate>().Init(switchGate, TILE_OFFSET / 2);
             _gates.Add(gate);
             _switches.Add(swit);
 
-            swit.transform.SetParent(_allTiles[(int)switches.gatePosition.x, (int)switches.gatePosition.y].transform); //This will help on reseting the tiles in the right layer
+            swit.transform.SetParent(_allTiles[(int)switchGate.gatePosition.x, (int)switchGate.gatePosition.y].transform); //This will help on reseting the tiles in the right layer
 
 
         }

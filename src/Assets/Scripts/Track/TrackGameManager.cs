@@ -453,7 +453,7 @@ public class TrackGameManager : MonoBehaviour {
     // Init containers for arrows and add them to a list
     private void InitArrowContainers()
     {
-        RectTransform containerSize = ArrowContainersBox.GetComponent<RectTransform>();
+        RectTransform containersBoxRect = ArrowContainersBox.GetComponent<RectTransform>();
 
         _arrowContainers = new List<GameObject>();
         int amountOfContainers;
@@ -463,7 +463,7 @@ public class TrackGameManager : MonoBehaviour {
             amountOfContainers = _currentLevel._availableDownArrows + _currentLevel._availableUpArrows + _currentLevel._availableLeftArrows + _currentLevel._availableRightArrows + _currentLevel._availableLoopArrows + 1;
         
         // adapt the size of ArrowConainersBox based on the number of containers
-        containerSize.sizeDelta = new Vector2(85,ARROWS_CONTAINERS_OFFSET * amountOfContainers);
+        containersBoxRect.sizeDelta = new Vector2(85,ARROWS_CONTAINERS_OFFSET * amountOfContainers);
         ArrowContainerScrollRect.verticalNormalizedPosition = 1;
 
         Vector2 ContainerStartPos = new Vector2(0,0);
@@ -473,7 +473,7 @@ public class TrackGameManager : MonoBehaviour {
 
         for (int i = 0; i < amountOfContainers; i++)
         {
-            GameObject newArrowContainer = Instantiate(ArrowContainerPrefab, new Vector3(0, 0, 0), Quaternion.identity, containerSize) as GameObject;
+            GameObject newArrowContainer = Instantiate(ArrowContainerPrefab, new Vector3(0, 0, 0), Quaternion.identity, containersBoxRect) as GameObject;
             newArrowContainer.transform.localPosition = new Vector3(0, ContainerStartPos.y - (i * ARROWS_CONTAINERS_OFFSET), 0); // Offset between each one
             if(i==0)
                 newArrowContainer.GetComponent<Image>().sprite = KeyArrowContainer; 

@@ -62,13 +62,13 @@ public class VictoryScreen : MonoBehaviour {
 			Vector3 startPos = coins [i].position;
 			flyingCoin.transform.position = startPos;
 
-			var targetTransform = coinCounter.position;
-			Vector3 direction = targetTransform - startPos;
-			Vector3 middlePoint = (targetTransform + startPos) / 2;
+			var targetPosition = coinCounter.position;
+			Vector3 direction = targetPosition - startPos;
+			Vector3 middlePoint = (targetPosition + startPos) / 2;
 			Vector3 directionNormalized = direction.normalized;
 			Vector3 perpendicularDirection =new Vector3(directionNormalized.y,-directionNormalized.x, directionNormalized.z).normalized;
 
-			iTween.MoveTo (flyingCoin, iTween.Hash ("path", new[] { middlePoint + (perpendicularDirection * UnityEngine.Random.Range (3, 6)), targetTransform }, "time", 1.5f, "easeType", iTween.EaseType.linear));
+			iTween.MoveTo (flyingCoin, iTween.Hash ("path", new[] { middlePoint + (perpendicularDirection * UnityEngine.Random.Range (3, 6)), targetPosition }, "time", 1.5f, "easeType", iTween.EaseType.linear));
 		}
 
 		yield return Yielders.Get(1.5f);
