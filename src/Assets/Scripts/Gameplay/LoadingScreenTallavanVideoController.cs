@@ -19,8 +19,7 @@ public class LoadingScreenTallavanVideoController : MonoBehaviour
         content = transform.GetChild(0).gameObject;
         content.SetActive(false);
 
-        Color c = Color.white;
-        Handheld.PlayFullScreenMovie(VIDEO_FILE_NAME, c, FullScreenMovieControlMode.CancelOnInput, FullScreenMovieScalingMode.AspectFill);
+        Handheld.PlayFullScreenMovie(VIDEO_FILE_NAME, Color.white, FullScreenMovieControlMode.CancelOnInput, FullScreenMovieScalingMode.AspectFill);
 
         StartCoroutine(AfterVideo());
     }

@@ -6,8 +6,8 @@ public class MoveOnIPhoneX : MonoBehaviour
 
     void Start()
     {
-        float height = Camera.main.aspect;
-        if (height >= 2.15f)
+        float aspect = Camera.main.aspect;
+        if (aspect >= 2.15f)
             this.transform.localPosition += new Vector3(moveBy.x, moveBy.y, 0);
     }
 }

@@ -14,7 +14,7 @@ public class AICarController : BaseCarController {
         base.Spawn ();
         if (gameManager._competitionMode == true && gameManager._currentLevel.isBonusRace == false)
         {
-            if (base.transform.eulerAngles.z == 270f)
+            if (transform.eulerAngles.z == 270f)
                 transform.position = new Vector2(transform.position.x - 0.5f, transform.position.y + 0.5f);
             else
                 transform.position = new Vector2(transform.position.x - 0.5f, transform.position.y - 0.5f);
@@ -22,7 +22,7 @@ public class AICarController : BaseCarController {
         else if(gameManager._currentLevel.isBonusRace == true)
         {
             VELOCITY_FACTOR = 3.25f;
-            if (base.transform.eulerAngles.z == 270f)
+            if (transform.eulerAngles.z == 270f)
             {
                 toGoPosition = new Vector2(transform.position.x - 0.5f, transform.position.y + 0.5f);
                 transform.position = new Vector2(transform.position.x - 0.5f, transform.position.y + 10f);
