@@ -320,10 +320,10 @@ public class LevelSelection : MonoBehaviour
         levelSelected = true;
 
         var lastUnlockedLevel = AccountManager.Instance.CurrentKid.state.lastUnlockedTrackLevel;
-        var lastUnlockedBonusLevel = AccountManager.Instance.CurrentKid.state.lastUnlockedCompetitionLevel;
+        var lastUnlockedCompetitionLevel = AccountManager.Instance.CurrentKid.state.lastUnlockedCompetitionLevel;
 
         // if is bonus race && has coins it's fine to make the car to go for it
-        if (TrackGameManager.Instance._bonusRaceUI && AccountManager.Instance.CurrentKid.state.currency < 5 && (lastUnlockedLevel < 65 || lastUnlockedBonusLevel < 20) && !isCheater)
+        if (TrackGameManager.Instance._bonusRaceUI && AccountManager.Instance.CurrentKid.state.currency < 5 && (lastUnlockedLevel < 65 || lastUnlockedCompetitionLevel < 20) && !isCheater)
         {
             // go back to not letting playing
             GameObject coin = levelButton.GetComponentInChildren<ParticleSystem>().gameObject.transform.parent.gameObject;
@@ -344,7 +344,7 @@ public class LevelSelection : MonoBehaviour
         onLevelButton.transform.SetSiblingIndex(1);
         onLevelButton.GetComponentInChildren<Text>().text = levelButton.transform.Find("BtnSelectLevelOff").GetComponentInChildren<Text>().text;
 
-        if ((lastUnlockedLevel < 65 || lastUnlockedBonusLevel < 20) && AccountManager.Instance.CurrentKid.state.currency >= 5 && TrackGameManager.Instance._bonusRaceUI && !isCheater)
+        if ((lastUnlockedLevel < 65 || lastUnlockedCompetitionLevel < 20) && AccountManager.Instance.CurrentKid.state.currency >= 5 && TrackGameManager.Instance._bonusRaceUI && !isCheater)
         {
             // ensure cash is not set to negative for cheaters
             if(!isCheater)
@@ -395,10 +395,10 @@ public class LevelSelection : MonoBehaviour
     /// <param name="levelButton"></param>
     private void ScrollToTargetButton(GameObject levelButton)
     {
-        var res = int.Parse(levelButton.GetComponentInChildren<Text>().text);
-        var col2 = (res - 1) / buttonsPerRow;
+        var levelNumber = int.Parse(levelButton.GetComponentInChildren<Text>().text);
+        var row = (levelNumber - 1) / buttonsPerRow;
 
-        scrollview.verticalNormalizedPosition = 1.0f - ((col2) * (1.0f / (GetComponent<GridLayoutGroup>().constraintCount - 1)));
+        scrollview.verticalNormalizedPosition = 1.0f - ((row) * (1.0f / (GetComponent<GridLayoutGroup>().constraintCount - 1)));
     }
     private void SetAllLevelsStars()
     {

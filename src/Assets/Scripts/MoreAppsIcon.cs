@@ -40,14 +40,14 @@ public class MoreAppsIcon : MonoBehaviour
             urlSpotlight = server + "/embed/spot/en/android/" + AppSettings.appName;
         }
 
-        WWW www2 = new WWW(urlSpotlight);
-        yield return www2;
-        if (www2.error == null)
+        WWW www = new WWW(urlSpotlight);
+        yield return www;
+        if (www.error == null)
         {
-            string newResponse = www2.text;
-            JSONObject raceData2 = new JSONObject(newResponse);
+            string newResponse = www.text;
+            JSONObject spotlightData = new JSONObject(newResponse);
 
-            JSONObject gameObj = raceData2["game"];
+            JSONObject gameObj = spotlightData["game"];
 
             string image = gameObj["image"].str;
             appStoreUrl = gameObj["url"].str;

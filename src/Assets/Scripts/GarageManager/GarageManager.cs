@@ -71,8 +71,8 @@ public class GarageManager : MonoBehaviour
     {
         for (int i = 0; i < paintFumes.Count; i++)
         {
-            ParticleSystem.MainModule mp0 = paintFumes[i].main;
-            mp0.startColor = paintColor;
+            ParticleSystem.MainModule fumesMain = paintFumes[i].main;
+            fumesMain.startColor = paintColor;
         }
 
         
@@ -110,8 +110,8 @@ public class GarageManager : MonoBehaviour
 
         for (int i = 0; i < paintFumes.Count; i++)
         {
-            ParticleSystem.MainModule mp0 = paintFumes[i].main;
-            mp0.startColor = paintColor;
+            ParticleSystem.MainModule fumesMain = paintFumes[i].main;
+            fumesMain.startColor = paintColor;
         }
 
         cannonPipe.color = paintColor;
