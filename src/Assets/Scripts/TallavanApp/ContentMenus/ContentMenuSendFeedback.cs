@@ -78,35 +78,31 @@ public class ContentMenuSendFeedback : AbstractSpecificContentMenu
         string json = this.CreateFeedbackJSON(email, message);
         Debug.Log("FeedbackJSON created.");
 
-        RequestManager.Instance.RequestFeedback(json, new System.Action<ResponseRequest>(this.RequestCompleted));
+        RequestManager.Instance.RequestFeedback(json, this.RequestCompleted);
     }
 
     public void RequestCompleted(ResponseRequest response)
     {
-            Debug.Log("Request Completed.");
+        Debug.Log("Request Completed.");
+
+        if (!response.SuccessRequest())
+        {
+            // Validate unauthorized exception.
+            try
             {
-
-                if (!response.SuccessRequest())
-                {
-                    // Validate unauthorized exception.
-                    try
-                    {
-                        CheckErrorResponse.CheckUnauthorizedException(response.Error());
-                    }
-                    catch (UnauthorizedAccessException ex)
-                    {
-                        Debug.Log("Feedback: ScriptConnectWithEmail => Enter : " + ex.Message);
-                    }
-                }
-                else
-                {
-                    response.TypeTask();
-
-                    Debug.Log("Request Succeeded.");
-
-                    this.StartCoroutine(this.SuccessRoutine());
-                }
+                CheckErrorResponse.CheckUnauthorizedException(response.Error());
             }
+            catch (UnauthorizedAccessException ex)
+            {
+                Debug.Log("Feedback: ScriptConnectWithEmail => Enter : " + ex.Message);
+            }
+        }
+        else
+        {
+            Debug.Log("Request Succeeded.");
+
+            this.StartCoroutine(this.SuccessRoutine());
+        }
     }
 
     private string CreateFeedbackJSON(string email, string message)

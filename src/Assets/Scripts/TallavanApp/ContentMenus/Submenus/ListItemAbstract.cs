@@ -29,8 +29,8 @@ public abstract class ListItemAbstract : MonoBehaviour, IPointerClickHandler, IP
     {
         if(this.inDrag)
         {
-            Vector2 screenPos = (Vector2)Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            this.UpdateDrag(screenPos);
+            Vector2 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            this.UpdateDrag(worldPos);
 
             // On rentre sur un element de l'inventaire.
             if(!this.onUI && IsPointerOverUIObject())
