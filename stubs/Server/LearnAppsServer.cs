@@ -1,5 +1,5 @@
 // Stand-in for the LearnApps game server (engine host, not the real server): in-process HttpListener on 127.0.0.1.
-// Wire format (also in the report):
+// Wire format:
 //   POST <base>api/  body {"task": <int TypeTask>, "token": "...", "params": {...}}
 //   answer (HTTP 200) {"success": true|false, "error": "<code or empty>", "data": {...}}
 //   errors: "unauthorized" (token not registered; every task but TASK_SUPPORT).

@@ -1,4 +1,4 @@
-// Unity's part for the account jobs: the dashboard objects that the kid menus, feedback, log out and the more-apps icon read.
+// Unity's part for the account tests: the dashboard objects that the kid menus, feedback, log out and the more-apps icon read.
 using LearnApps;
 using UnityEngine;
 using UnityEngine.EventSystems;

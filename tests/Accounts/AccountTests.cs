@@ -85,7 +85,7 @@ namespace Accounts
             Assert.False(s.main.panOnline.activeSelf);
         }
 
-        [Fact] // J21
+        [Fact]
         public void LoginFromTheDashboardSendsTheDevicesKidsAndTakesTheAccounts()
         {
             Game.Launch();

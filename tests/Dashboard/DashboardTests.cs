@@ -10,7 +10,7 @@ namespace Dashboard
         static UserData Saved() => AccountManager.FromXml<UserData>(PlayerPrefs.GetString(AccountManager.PREFS_KEY));
         static float Alpha(Button flag) => flag.colors.normalColor.a;
 
-        [Fact] // J11
+        [Fact]
         public void TheEquationOpensTheMainMenuWithTheTipItsLinksOpenAndBackClosesIt()
         {
             Game.Launch();
@@ -116,7 +116,7 @@ namespace Dashboard
             Assert.False(s.Main.gameObject.activeSelf);
         }
 
-        [Fact] // J13
+        [Fact]
         public void ChoosingALanguageRetranslatesAndMarksItsFlagAndTheMusicSwitchMutesTheSound()
         {
             Game.Launch();
@@ -175,7 +175,7 @@ namespace Dashboard
             Assert.Equal("Delete [KID]?", DashboardScene.Title(s.MoreApps));
         }
 
-        [Fact] // J15
+        [Fact]
         public void WebMenusOpenTheirPageOnceShownAfterTheirStart()
         {
             Game.Launch();

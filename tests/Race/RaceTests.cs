@@ -46,7 +46,7 @@ namespace Race
         }
 
         [Fact]
-        public void J8_WinningTheCompetitionRaceSavesProgressAndOpensTheNextLevel()
+        public void WinningTheCompetitionRaceSavesProgressAndOpensTheNextLevel()
         {
             var m = Competition(1, Half(3, 10, RaceObjectType.Boost));
             var level = (CompetitionGameLevel)m._currentLevel;
@@ -138,7 +138,7 @@ namespace Race
         }
 
         [Fact]
-        public void J9_BonusRaceStartsOnTheGreenLightTapsSpeedTheCarAndWinningGivesTheGoldCup()
+        public void BonusRaceStartsOnTheGreenLightTapsSpeedTheCarAndWinningGivesTheGoldCup()
         {
             var m = Bonus();
             var car = m._gamecar;

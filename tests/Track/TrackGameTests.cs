@@ -49,7 +49,7 @@ namespace Track
         }
 
         [Fact]
-        public void J6_PlacingKeyAndArrowThenPressingTheCarWinsAndOpensTheNextLevel()
+        public void PlacingKeyAndArrowThenPressingTheCarWinsAndOpensTheNextLevel()
         {
             Game.Launch();
             var m = Build();
@@ -180,7 +180,7 @@ namespace Track
         }
 
         [Fact]
-        public void J5_LevelSelectShowsProgressAndDrivesToThePressedLevel()
+        public void LevelSelectShowsProgressAndDrivesToThePressedLevel()
         {
             Game.Launch();
             Kid.lastUnlockedTrackLevel = 3; Kid.lastPlayedTrackLevel = 2;
@@ -225,7 +225,7 @@ namespace Track
         }
 
         [Fact]
-        public void J7_FirstLevelTutorialShowsTheKeyThenTheStartButton()
+        public void FirstLevelTutorialShowsTheKeyThenTheStartButton()
         {
             Game.Launch();
             var m = Build();

@@ -1,4 +1,4 @@
-// J20: the platform helpers as a scene holds them, on the platform, screen, language and edition given.
+// The platform helpers as a scene holds them, on the platform, screen, language and edition given.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

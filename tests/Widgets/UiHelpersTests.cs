@@ -1,4 +1,4 @@
-// J19: the UI helpers as a menu scene holds them.
+// The UI helpers as a menu scene holds them.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
