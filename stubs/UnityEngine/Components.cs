@@ -21,14 +21,14 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             var local = new Vector3((p.x - Screen.width / 2f) * UnitsPerPixel, (p.y - Screen.height / 2f) * UnitsPerPixel, p.z);
-            return transform.TransformPoint(new Vector3(local.x / Scl.x, local.y / Scl.y, local.z / Scl.z));
+            return transform.TransformPoint(new Vector3(local.x / NonZeroScale.x, local.y / NonZeroScale.y, local.z / NonZeroScale.z));
         }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
-            var l = Vector3.Scale(transform.InverseTransformPoint(p), Scl);
+            var l = Vector3.Scale(transform.InverseTransformPoint(p), NonZeroScale);
             return new Vector3(l.x / UnitsPerPixel + Screen.width / 2f, l.y / UnitsPerPixel + Screen.height / 2f, l.z);
         }
-        Vector3 Scl { get { var s = transform.lossyScale; return new Vector3(s.x == 0 ? 1 : s.x, s.y == 0 ? 1 : s.y, s.z == 0 ? 1 : s.z); } }
+        Vector3 NonZeroScale { get { var s = transform.lossyScale; return new Vector3(s.x == 0 ? 1 : s.x, s.y == 0 ? 1 : s.y, s.z == 0 ? 1 : s.z); } }
         public Ray ScreenPointToRay(Vector3 p)
         {
             p.z = nearClipPlane;

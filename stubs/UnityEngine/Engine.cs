@@ -172,12 +172,11 @@ namespace UnityEngine
                 return copy;
             }
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            var newGos = new List<GameObject>();
             deferDepth++;
             GameObject root;
             try
             {
-                root = CopyTree(srcGo, map, newGos);
+                root = CopyTree(srcGo, map);
                 foreach (var pair in map.ToArray())
                     if (pair.Key is Component sc && !(sc is Transform)) CopyFields(sc, (Component)pair.Value, map);
             }
@@ -195,7 +194,7 @@ namespace UnityEngine
             return (Object)map[original];
         }
 
-        static GameObject CopyTree(GameObject src, Dictionary<object, object> map, List<GameObject> newGos)
+        static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
         {
             var g = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]);
             g.active = src.active; g.tag = src.tag; g.layer = src.layer;
@@ -215,7 +214,7 @@ namespace UnityEngine
             }
             foreach (var k in st.kids)
             {
-                var kg = CopyTree(k.go, map, newGos);
+                var kg = CopyTree(k.go, map);
                 kg.transform.parentT = t; t.kids.Add(kg.transform);
             }
             return g;
